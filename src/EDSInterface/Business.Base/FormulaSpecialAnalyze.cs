@@ -182,7 +182,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
             {
                 string valueStr = TokenList[index].Value;
 
-                if (TokenList[index].Key == TokenType.Oper)
+                if (TokenList[index].Key == TokenType.Other)
                 {
                     valueStr = string.Format(" {0} ", valueStr);
                 }

@@ -35,7 +35,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
 
         public bool IsInMember()
         {
-            return (this.MemberUsage & PropUsage.InMember) > 0;
+            return (this.MemberUsage & PropUsage.CorrespondMember) > 0;
         }
 
         public bool IsIfElseKey()
@@ -50,12 +50,12 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
 
         public bool IsQty()
         {
-            return (this.MemberUsage & PropUsage.MemberUsageIsQty) > 0;
+            return (this.MemberUsage & PropUsage.Qty) > 0;
         }
 
         public bool IsParaTo()
         {
-            return (this.MemberUsage & PropUsage.MemberUsageIsParaTo) > 0;
+            return (this.MemberUsage & PropUsage.ParaTo) > 0;
         }
 
         public bool IsFetchValueFromMember()

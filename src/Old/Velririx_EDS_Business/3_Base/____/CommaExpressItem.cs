@@ -64,7 +64,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
         /// <returns></returns>
         public override CommaExpressItemType GetItemType()
         {
-            return CommaExpressItemType.Single;
+            return CommaExpressItemType.SingleValueItem;
         }
 
         /// <summary>
@@ -164,7 +164,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
         /// <returns></returns>
         public override CommaExpressItemType GetItemType()
         {
-            return CommaExpressItemType.ContinousRange;
+            return CommaExpressItemType.ContinousRangeItem;
         }
 
         /// <summary>

@@ -76,7 +76,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                 string newOper = string.Empty;
                 foreach (var item in list)
                 {
-                    if (item.Key == TokenType.Name)
+                    if (item.Key == TokenType.Identifier)
                     {
                         if (item.Value.Equals("UseConfig"))
                         {
