@@ -1,0 +1,94 @@
+using System.Collections.Generic;
+using System.Text;
+
+namespace Jalnovik.EDS.ExcelAddIn.Core.Utils
+{
+    /// <summary>
+    /// Splits and classifies comma expressions of value ranges and conditions,
+    /// e.g. "1,7,[10,20),(30,$],[1,9]/2,NA". ASCII and full-width signs are both accepted.
+    /// </summary>
+    public class ExpressionParse
+    {
+        private const string OpenBrackets = "[(【（";
+        private const string CloseBrackets = "])】）";
+        private const string Commas = ",，";
+        private const string NotMarks = "!！";
+
+        /// <summary>
+        /// Splits the text at the commas outside brackets; items are trimmed, empty ones dropped.
+        /// </summary>
+        public List<string> ParseCommaExpr(string commaExpr)
+        {
+            var items = new List<string>();
+            var item = new StringBuilder();
+            int depth = 0;
+            foreach (char c in commaExpr)
+            {
+                if (OpenBrackets.IndexOf(c) >= 0)
+                {
+                    depth++;
+                }
+                else if (CloseBrackets.IndexOf(c) >= 0 && depth > 0)
+                {
+                    depth--;
+                }
+                else if (Commas.IndexOf(c) >= 0 && depth == 0)
+                {
+                    AddItem(items, item);
+                    continue;
+                }
+                item.Append(c);
+            }
+            AddItem(items, item);
+            return items;
+        }
+
+        private static void AddItem(List<string> items, StringBuilder item)
+        {
+            string text = item.ToString().Trim();
+            if (text.Length > 0)
+            {
+                items.Add(text);
+            }
+            item.Clear();
+        }
+
+        /// <summary>
+        /// Reads the compute-type mark in front of the first item of a condition: "!" means the
+        /// condition holds when no item matches (ComputeAllFalse). Returns the item without the mark.
+        /// </summary>
+        public string ParseItemType(string item, ref CommaExpressItemComputeType computeType)
+        {
+            string text = item.Trim();
+            if (text.Length > 1 && NotMarks.IndexOf(text[0]) >= 0)
+            {
+                computeType = CommaExpressItemComputeType.ComputeAllFalse;
+                return text.Substring(1).Trim();
+            }
+            return text;
+        }
+
+        /// <summary>
+        /// Classifies an item: "[a,b)" style interval, "[a,b]/step" stepped interval, or single value.
+        /// </summary>
+        public CommaExpressItemType ParseItem(string item)
+        {
+            string text = item.Trim();
+            if (text.Length == 0)
+            {
+                return CommaExpressItemType.Unknown;
+            }
+            int close = text.LastIndexOfAny(CloseBrackets.ToCharArray());
+            if (OpenBrackets.IndexOf(text[0]) < 0 || close < 0 || text.IndexOfAny(Commas.ToCharArray(), 1, close - 1) < 0)
+            {
+                return CommaExpressItemType.SingleValueItem;
+            }
+            string rest = text.Substring(close + 1).Trim();
+            if (rest.Length == 0)
+            {
+                return CommaExpressItemType.ContinousRangeItem;
+            }
+            return rest[0] == '/' ? CommaExpressItemType.DiscreteRangeItem : CommaExpressItemType.SingleValueItem;
+        }
+    }
+}
