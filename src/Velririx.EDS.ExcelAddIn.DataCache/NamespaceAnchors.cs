@@ -1,0 +1,7 @@
+namespace Jalnovik.EDS.ExcelAddIn.DataCache
+{
+    // Only named in a using directive of the first commit (EditorData.cs); this placeholder makes the namespace exist.
+    internal class NamespaceAnchor
+    {
+    }
+}
