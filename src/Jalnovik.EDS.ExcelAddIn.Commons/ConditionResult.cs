@@ -21,7 +21,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Commons
         /// <summary>
         /// Result column → result cell text.
         /// </summary>
-        public List<CustomKeyValuePair> Results { get; set; }
+        public List<CustomKeyValuePair> Results { get; private set; }
 
         /// <summary>
         /// Sheet row of the table row.
