@@ -14,10 +14,6 @@ namespace Jalnovik.EDS.ExcelAddIn.Commons
         /// </summary>
         public static List<EpdParameterDto> GetParameterList(string equipmentType, List<string> names)
         {
-            if (names == null || names.Count == 0)
-            {
-                return new List<EpdParameterDto>();
-            }
             return DBServiceClient.Instance.EGIPlatformService.GetParameterList(equipmentType, names);
         }
     }
