@@ -37,6 +37,15 @@ namespace Jalnovik.EDS.ExcelAddIn.Commons.Interface
         }
 
         /// <summary>
+        /// Empties the sheet: its cells and its named ranges.
+        /// </summary>
+        public void Clear()
+        {
+            cells.Clear();
+            Ranges.Clear();
+        }
+
+        /// <summary>
         /// Sets the text of a cell (1-based sheet row and column); null or "" empties it.
         /// </summary>
         public void SetCell(int row, int column, string text)

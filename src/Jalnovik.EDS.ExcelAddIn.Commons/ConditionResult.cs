@@ -5,6 +5,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Commons
     /// <summary>
     /// One row of a logic table: its conditions and the results chosen when they hold.
     /// </summary>
+    [System.Serializable]
     public class ConditionResult
     {
         public ConditionResult()

@@ -5,6 +5,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Commons
     /// <summary>
     /// A key/value pair read from a logic table, with the cells it came from.
     /// </summary>
+    [System.Serializable]
     public class CustomKeyValuePair
     {
         public CustomKeyValuePair()

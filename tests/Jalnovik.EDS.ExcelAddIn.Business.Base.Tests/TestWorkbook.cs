@@ -1,0 +1,82 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using ExcelHost;
+using Jalnovik.EGI.PlatformService.Contract.Dto;
+using OfficeOpenXml;
+
+namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
+{
+    /// <summary>
+    /// Builds a small design workbook with EPPlus and opens it through the Excel stand-in.
+    /// </summary>
+    internal class TestWorkbook
+    {
+        private readonly ExcelPackage package = new ExcelPackage();
+        private readonly ExcelWorksheet sheet;
+
+        public TestWorkbook(string sheetName)
+        {
+            sheet = package.Workbook.Worksheets.Add(sheetName);
+        }
+
+        /// <summary>
+        /// Writes the rows (null leaves a cell empty) from the given top-left cell and names the block.
+        /// </summary>
+        public TestWorkbook Range(string name, int row, int column, params string[][] rows)
+        {
+            for (int i = 0; i < rows.Length; i++)
+            {
+                for (int j = 0; j < rows[i].Length; j++)
+                {
+                    sheet.Cells[row + i, column + j].Value = rows[i][j];
+                }
+            }
+            package.Workbook.Names.Add(name, sheet.Cells[row, column, row + rows.Length - 1, column + rows.Max(r => r.Length) - 1]);
+            return this;
+        }
+
+        public void Open()
+        {
+            var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".xlsx");
+            package.SaveAs(new FileInfo(path));
+            ExcelApplication.OpenWorkbook(path);
+            File.Delete(path);
+        }
+
+        /// <summary>
+        /// A range configuration read by the named reader class of this library; columns are "Name" or "Name:Title",
+        /// a leading '*' marks the ID column.
+        /// </summary>
+        public static EpdRangeInfoDto Config(string name, string sheetName, string readerClass, params string[] columns)
+        {
+            return new EpdRangeInfoDto
+            {
+                RangeFullInfo = new EpdRangeFullInfoDto
+                {
+                    Name = name,
+                    FindName = name,
+                    SheetName = sheetName,
+                    ReaderAssembly = "Jalnovik.EDS.ExcelAddIn.Business.Base",
+                    ReaderClass = "Jalnovik.EDS.ExcelAddIn.Business.Base." + readerClass
+                },
+                ColumnInfoList = columns.Select(c =>
+                {
+                    var parts = c.TrimStart('*').Split(':');
+                    return new EpdColumnConfigDto
+                    {
+                        Name = parts[0],
+                        ExcelChsDesc = parts.Length > 1 ? parts[1] : parts[0],
+                        ExcelEnDesc = parts.Length > 1 ? parts[1] : parts[0],
+                        IsIDColumn = c.StartsWith("*") ? 1 : 0
+                    };
+                }).ToList()
+            };
+        }
+
+        public static string[] Row(params string[] cells)
+        {
+            return cells;
+        }
+    }
+}
