@@ -69,7 +69,8 @@ namespace Jalnovik.EDS.ExcelAddIn.Core.Utils
         }
 
         /// <summary>
-        /// Classifies an item: "[a,b)" style interval, "[a,b]/step" stepped interval, or single value.
+        /// Classifies an item: an item opening with a bracket is an interval, "[a,b)" style, or a stepped
+        /// interval when "/step" follows its closing bracket; any other item is a single value.
         /// </summary>
         public CommaExpressItemType ParseItem(string item)
         {
@@ -78,17 +79,16 @@ namespace Jalnovik.EDS.ExcelAddIn.Core.Utils
             {
                 return CommaExpressItemType.Unknown;
             }
-            int close = text.LastIndexOfAny(CloseBrackets.ToCharArray());
-            if (OpenBrackets.IndexOf(text[0]) < 0 || close < 0 || text.IndexOfAny(Commas.ToCharArray(), 1, close - 1) < 0)
+            if (OpenBrackets.IndexOf(text[0]) < 0)
             {
                 return CommaExpressItemType.SingleValueItem;
             }
-            string rest = text.Substring(close + 1).Trim();
-            if (rest.Length == 0)
+            int close = text.LastIndexOfAny(CloseBrackets.ToCharArray());
+            if (close >= 0 && text.Substring(close + 1).TrimStart().StartsWith("/"))
             {
-                return CommaExpressItemType.ContinousRangeItem;
+                return CommaExpressItemType.DiscreteRangeItem;
             }
-            return rest[0] == '/' ? CommaExpressItemType.DiscreteRangeItem : CommaExpressItemType.SingleValueItem;
+            return CommaExpressItemType.ContinousRangeItem;
         }
     }
 }
