@@ -88,7 +88,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                             tokenPara = true;
                             continue;
                         }
-                        if (TokenList[i].Key == TokenType.Other && IsLambdaFunction(TokenList[i].Value.ToUpper()))
+                        if (TokenList[i].Key == TokenType.Identifier && IsLambdaFunction(TokenList[i].Value.ToUpper()))
                         {
                             if (tokenPara)
                             {
@@ -102,7 +102,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                             }
                         }
                     }
-                    if (kvFunc.Key == TokenType.Other)
+                    if (kvFunc.Key == TokenType.Identifier)
                     {
                         if (kvFunc.Value.ToUpper() == "CALCULATE3D" || kvFunc.Value.ToUpper() == "COMPARE3D")
                         {
