@@ -162,7 +162,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
         /// <returns></returns>
         private object Invoke(object reader, string methodName, object[] parameters)
         {
-            MethodInfo m = reader.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public);
+            MethodInfo m = reader.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public, null, Type.GetTypeArray(parameters), null);
             if (m == null)
             {
                 throw new Exception(string.Format(LanguageHelper.GetString("MethodNotFindNameIs"), methodName));

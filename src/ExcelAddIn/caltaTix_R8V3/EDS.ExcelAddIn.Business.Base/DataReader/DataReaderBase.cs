@@ -290,7 +290,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
             var datalist = new List<Point>();
             if (colIndexOfIDColumn < 0)
             {
-                string.Format(LanguageHelper.GetString("ChangeRecordReader_ReaderRangeNotFoundConfigSameAsDataColumn"), Config.RangeFullInfo.Name, IDColumnName);
+                throw new Exception(string.Format(LanguageHelper.GetString("ChangeRecordReader_ReaderRangeNotFoundConfigSameAsDataColumn"), Config.RangeFullInfo.Name, IDColumnName));
                 return datalist;
             }
 
