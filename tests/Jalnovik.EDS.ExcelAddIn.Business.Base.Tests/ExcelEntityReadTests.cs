@@ -204,8 +204,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
         public void Mistakes_GiveTheirMessages()
         {
             new TestWorkbook("EerMistake").Range("Table", 1, 1, Row("No", "Val"), Row("1", "a")).Open();
-            var noClass = Cfg("NoClass", "EerMistake", "Nope", "", "*No");
-            var read = Reader(new Dictionary<string, object>(), noClass,
+            var read = Reader(new Dictionary<string, object>(), Cfg("NoClass", "EerMistake", "Nope", "", "*No"),
                 Cfg("Table", "EerMistake", "TitleIdReader", "", "*Number", "Val"));
 
             Assert.Equal("Range Table: no column matches the configured ID column Number.", Message(() => read.GetDataEntity("Table")));
