@@ -4,17 +4,21 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ExcelHost;
+using Jalnovik.EDS.ExcelAddIn.AddIn;
 using Jalnovik.EDS.ExcelAddIn.Business.Base;
 using Jalnovik.EDS.ExcelAddIn.Commons;
+using Jalnovik.EDS.ExcelAddIn.Core.Const;
 using Jalnovik.EDS.ExcelAddIn.DataEntityBase;
 using Jalnovik.EGI.PlatformService.Contract.Dto;
+using Velririx.EDS.EPD.File.Data;
 using Velririx.EDS.ExcelAddIn.DataCache;
+using Velririx.EDS.Services.PlatformClient;
 
 namespace EdsExample
 {
     /// <summary>
     /// Reads a design workbook the way the add-in does: every configured range through ExcelEntityRead.
-    /// Usage: EdsExample &lt;workbook.xlsx&gt; [read] [ranges.xml]; the range configuration defaults to the
+    /// Usage: EdsExample &lt;workbook.xlsx&gt; [read|save] [ranges.xml]; the range configuration defaults to the
     /// .ranges.xml file beside the workbook.
     /// </summary>
     public static class Program
@@ -23,7 +27,7 @@ namespace EdsExample
         {
             if (args.Length < 1)
             {
-                Console.Error.WriteLine("usage: EdsExample <workbook.xlsx> [read] [ranges.xml]");
+                Console.Error.WriteLine("usage: EdsExample <workbook.xlsx> [read|save] [ranges.xml]");
                 return 2;
             }
             string mode = args.Length > 1 ? args[1] : "read";
@@ -40,6 +44,9 @@ namespace EdsExample
                 case "read":
                     Read(ranges);
                     return 0;
+                case "save":
+                    Save(args[0], ranges);
+                    return 0;
                 default:
                     Console.Error.WriteLine("unknown mode: " + mode);
                     return 2;
@@ -49,9 +56,10 @@ namespace EdsExample
         /// <summary>
         /// Reads every range, puts its entities into CommonDataCache and prints them.
         /// </summary>
-        private static void Read(List<EpdRangeInfoDto> ranges)
+        private static Dictionary<string, object> Read(List<EpdRangeInfoDto> ranges)
         {
-            var read = new ExcelEntityRead(ranges, new Dictionary<string, object>());
+            var cache = new Dictionary<string, object>();
+            var read = new ExcelEntityRead(ranges, cache);
             foreach (var range in ranges)
             {
                 var name = range.RangeFullInfo.Name;
@@ -75,6 +83,42 @@ namespace EdsExample
                     }
                 }
             }
+            return cache;
+        }
+
+        /// <summary>
+        /// Reads the workbook, saves it the way the add-in does (EditorInterface.SaveData, with the saving progress
+        /// form on screen) and prints what the platform holds then. The document information is the host's.
+        /// </summary>
+        private static void Save(string workbook, List<EpdRangeInfoDto> ranges)
+        {
+            FileData.Instance.DocumentNo = Path.GetFileNameWithoutExtension(workbook);
+            FileData.Instance.PCNo = "PC-001";
+            FileData.Instance.FileType = (FileTypeFlag)1;
+            FileData.Instance.DocumentType = "Rule";
+            FileData.Instance.FactoryName = "F1";
+            FileData.Instance.IsChildPartNo = 0;
+            FileData.Instance.FileLanguage = "en";
+            var progress = FrmSavingLoad.GetInstance();
+            progress.StartProgress(1);
+            var editor = new SampleEditor(ranges, Read(ranges));
+            progress.StopProgress(1);
+            progress.StartProgress(2);
+            editor.References.Collect();
+            editor.SaveData();
+            progress.Close();
+            var platform = (PlatformServiceStandIn)DBServiceClient.Instance.EGIPlatformService;
+            foreach (var dll in platform.SavedDlls)
+            {
+                Console.WriteLine("DLL: drawing {0}, PC {1}, type {2}, {3} bytes", dll.DrawingNumber, dll.PCNo, dll.DllType, dll.DllFile.Length);
+            }
+            foreach (var upload in platform.ExcelUploads)
+            {
+                Console.WriteLine("Excel data: document {0}, {1} bytes", upload.DocumentNo, upload.Data.Length);
+            }
+            Console.WriteLine("Parameters: " + string.Join(", ", editor.References.RefParas.Select(o => o.Name + "(" + o.UsageType + ")")));
+            Console.WriteLine("Drawings: " + string.Join(", ", editor.References.RefDrawingNo.Select(o => o.ChildDrawing)));
+            Console.WriteLine("Parts: " + string.Join(", ", editor.References.RefPartNo.Keys));
         }
 
         private static string Show(object value)

@@ -3,7 +3,8 @@ using System.Windows.Forms;
 namespace Jalnovik.EDS.ExcelAddIn.AddIn
 {
     /// <summary>
-    /// Progress form shown while a workbook is saved; it shows which step runs.
+    /// Progress form shown while a workbook is saved; it shows which step runs. Each call processes the
+    /// pending window messages, so the form shows and repaints while the saving goes on in the same thread.
     /// </summary>
     public class FrmSavingLoad : Form
     {
@@ -36,12 +37,13 @@ namespace Jalnovik.EDS.ExcelAddIn.AddIn
         /// </summary>
         public void StartProgress(int step)
         {
-            lblStep.Text = string.Format("Step {0} running...", step);
+            lblStep.Text = string.Format("Saving: step {0} running...", step);
             if (!Visible)
             {
                 Show();
             }
             Refresh();
+            Application.DoEvents();
         }
 
         /// <summary>
@@ -49,8 +51,9 @@ namespace Jalnovik.EDS.ExcelAddIn.AddIn
         /// </summary>
         public void StopProgress(int step)
         {
-            lblStep.Text = string.Format("Step {0} done.", step);
+            lblStep.Text = string.Format("Saving: step {0} done.", step);
             Refresh();
+            Application.DoEvents();
         }
     }
 }
