@@ -6,15 +6,17 @@ using System.Linq;
 using ExcelHost;
 using Jalnovik.EDS.ExcelAddIn.Business.Base;
 using Jalnovik.EDS.ExcelAddIn.Commons;
+using Jalnovik.EDS.ExcelAddIn.Commons.Data;
 using Jalnovik.EDS.ExcelAddIn.DataEntityBase;
 using Jalnovik.EGI.PlatformService.Contract.Dto;
-using Velririx.EDS.ExcelAddIn.DataCache;
+using Velririx.EDS.EPD.File.Data;
+using Velririx.EDS.Services.PlatformClient;
 
 namespace EdsExample
 {
     /// <summary>
     /// Reads a design workbook the way the add-in does: every configured range through ExcelEntityRead.
-    /// Usage: EdsExample &lt;workbook.xlsx&gt; [read] [ranges.xml]; the range configuration defaults to the
+    /// Usage: EdsExample &lt;workbook.xlsx&gt; [read|compile] [ranges.xml]; the range configuration defaults to the
     /// .ranges.xml file beside the workbook.
     /// </summary>
     public static class Program
@@ -23,7 +25,7 @@ namespace EdsExample
         {
             if (args.Length < 1)
             {
-                Console.Error.WriteLine("usage: EdsExample <workbook.xlsx> [read] [ranges.xml]");
+                Console.Error.WriteLine("usage: EdsExample <workbook.xlsx> [read|compile] [ranges.xml]");
                 return 2;
             }
             string mode = args.Length > 1 ? args[1] : "read";
@@ -40,6 +42,9 @@ namespace EdsExample
                 case "read":
                     Read(ranges);
                     return 0;
+                case "compile":
+                    Read(ranges);
+                    return Compile(args[0], ranges);
                 default:
                     Console.Error.WriteLine("unknown mode: " + mode);
                     return 2;
@@ -51,13 +56,11 @@ namespace EdsExample
         /// </summary>
         private static void Read(List<EpdRangeInfoDto> ranges)
         {
-            var read = new ExcelEntityRead(ranges, new Dictionary<string, object>());
+            var read = CompileRun.Read(ranges);
             foreach (var range in ranges)
             {
                 var name = range.RangeFullInfo.Name;
-                var list = read.GetDataEntity(name);
-                CommonDataCache.Instance().SetRealData(name, list);
-                var entities = ((IEnumerable<EntityBase>)list ?? new EntityBase[0]).ToList();
+                var entities = read[name];
                 Console.WriteLine("{0} ({1}): {2} entities", name, range.RangeFullInfo.ReaderClass.Split('.').Last(), entities.Count);
                 foreach (var entity in entities)
                 {
@@ -75,6 +78,34 @@ namespace EdsExample
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Compiles the read ranges into the VB run-item class, prints it, and compiles it into a DLL.
+        /// </summary>
+        private static int Compile(string workbook, List<EpdRangeInfoDto> ranges)
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "stubs", "vbnc")))
+            {
+                dir = dir.Parent;
+            }
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(dir.FullName, "stubs") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+            // parameters without a Type column come from the platform: the stand-in's definitions for the workbook's name
+            FileData.Instance.CurrentEquipmentType = Path.GetFileNameWithoutExtension(workbook);
+            if (File.Exists(Path.ChangeExtension(workbook, ".platform.xml")))
+            {
+                ((PlatformServiceStandIn)DBServiceClient.Instance.EGIPlatformService).Load(Path.ChangeExtension(workbook, ".platform.xml"));
+            }
+            List<ErrorInformation> errors;
+            byte[] dll;
+            Console.WriteLine(CompileRun.Compile(ranges, out errors, out dll));
+            foreach (var error in errors)
+            {
+                Console.WriteLine("error in {0} rows {1}-{2}: {3} ({4})", error.RangeName, error.Range.Start.Row, error.Range.End.Row, error.Message, error.CodeLine.Trim());
+            }
+            Console.WriteLine(dll == null ? "compile failed" : "DLL: " + dll.Length + " bytes");
+            return dll == null ? 1 : 0;
         }
 
         private static string Show(object value)
