@@ -38,12 +38,10 @@ namespace EdsExample
                 InternalParametersBranch = Data<InternalParameterEntity>("InternalBranch")
             });
             GenSetInputParameterFunc();
-            var steps = new List<VBFunction>();
-            if (GetRangeConfigByFindName("Formula") != null)
-            {
-                steps.Add(CompileFormula(Data<FormulaEntity>("Formula", "PropFormula")));
-            }
-            steps.Add(CompileXYTable(Data<XYTableEntity>("XYTable")));
+            // the XY tables' data first: formulas read it through GetValuesFromGL
+            var steps = new List<VBFunction> { CompileXYTable(Data<XYTableEntity>("XYTable")) };
+            var formula = GetRangeConfigByFindName("Formula") == null ? null : CompileFormula(Data<FormulaEntity>("Formula", "PropFormula"));
+            steps.Add(formula);
             if (GetRangeConfigByFindName("Script") != null)
             {
                 steps.Add(CompileScript(Data<ScriptEntity>("Script")));
@@ -54,7 +52,8 @@ namespace EdsExample
             {
                 CompileLimitation(Data<LimitationEntity>("Limitation"));
             }
-            SaveAllParaList(steps.Find(f => f != null) ?? new VBFunction("NoFormula"));
+            // the parameter dump is called at the end of the formulas
+            SaveAllParaList(formula ?? new VBFunction("NoFormula"));
             GenOutputProertyListFunction();
             return ClassObject.GenCode();
         }

@@ -122,6 +122,24 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.RunItemBase
 
         public ElevatorDoorType Child_Is_FrontOrRear { get; set; }
 
+        #region System parameters (SystemVariableList), set by whoever runs the item
+        public string CURNBENT { get; set; }
+
+        public double? RUNTYPE { get; set; }
+
+        public string PARTNUMBER { get; set; }
+
+        public string MATSUFFIX { get; set; }
+
+        public string CURRENTDOOR { get; set; }
+
+        public string PN { get; set; }
+
+        public string CURFlOOR { get; set; }
+
+        public double? CURFlOORID { get; set; }
+        #endregion
+
         public virtual bool? IsBlock
         {
             get { return false; }
