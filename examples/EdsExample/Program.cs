@@ -7,6 +7,7 @@ using ExcelHost;
 using Jalnovik.EDS.ExcelAddIn.AddIn;
 using Jalnovik.EDS.ExcelAddIn.Business.Base;
 using Jalnovik.EDS.ExcelAddIn.Commons;
+using Jalnovik.EDS.ExcelAddIn.Commons.Data;
 using Jalnovik.EDS.ExcelAddIn.Core.Const;
 using Jalnovik.EDS.ExcelAddIn.DataEntityBase;
 using Jalnovik.EGI.PlatformService.Contract.Dto;
@@ -18,7 +19,7 @@ namespace EdsExample
 {
     /// <summary>
     /// Reads a design workbook the way the add-in does: every configured range through ExcelEntityRead.
-    /// Usage: EdsExample &lt;workbook.xlsx&gt; [read|save] [ranges.xml]; the range configuration defaults to the
+    /// Usage: EdsExample &lt;workbook.xlsx&gt; [read|compile|save] [ranges.xml]; the range configuration defaults to the
     /// .ranges.xml file beside the workbook.
     /// </summary>
     public static class Program
@@ -27,7 +28,7 @@ namespace EdsExample
         {
             if (args.Length < 1)
             {
-                Console.Error.WriteLine("usage: EdsExample <workbook.xlsx> [read|save] [ranges.xml]");
+                Console.Error.WriteLine("usage: EdsExample <workbook.xlsx> [read|compile|save] [ranges.xml]");
                 return 2;
             }
             string mode = args.Length > 1 ? args[1] : "read";
@@ -44,6 +45,9 @@ namespace EdsExample
                 case "read":
                     Read(ranges);
                     return 0;
+                case "compile":
+                    Read(ranges);
+                    return Compile(args[0], ranges);
                 case "save":
                     Save(args[0], ranges);
                     return 0;
@@ -56,16 +60,13 @@ namespace EdsExample
         /// <summary>
         /// Reads every range, puts its entities into CommonDataCache and prints them.
         /// </summary>
-        private static Dictionary<string, object> Read(List<EpdRangeInfoDto> ranges)
+        private static void Read(List<EpdRangeInfoDto> ranges)
         {
-            var cache = new Dictionary<string, object>();
-            var read = new ExcelEntityRead(ranges, cache);
+            var read = CompileRun.Read(ranges);
             foreach (var range in ranges)
             {
                 var name = range.RangeFullInfo.Name;
-                var list = read.GetDataEntity(name);
-                CommonDataCache.Instance().SetRealData(name, list);
-                var entities = ((IEnumerable<EntityBase>)list ?? new EntityBase[0]).ToList();
+                var entities = read[name];
                 Console.WriteLine("{0} ({1}): {2} entities", name, range.RangeFullInfo.ReaderClass.Split('.').Last(), entities.Count);
                 foreach (var entity in entities)
                 {
@@ -83,7 +84,42 @@ namespace EdsExample
                     }
                 }
             }
-            return cache;
+        }
+
+        /// <summary>
+        /// Compiles the read ranges into the VB run-item class, prints it, and compiles it into a DLL.
+        /// </summary>
+        private static int Compile(string workbook, List<EpdRangeInfoDto> ranges)
+        {
+            UseCompilerAndPlatform(workbook);
+            List<ErrorInformation> errors;
+            byte[] dll;
+            Console.WriteLine(CompileRun.Compile(ranges, out errors, out dll));
+            foreach (var error in errors)
+            {
+                Console.WriteLine("error in {0} rows {1}-{2}: {3} ({4})", error.RangeName, error.Range.Start.Row, error.Range.End.Row, error.Message, error.CodeLine.Trim());
+            }
+            Console.WriteLine(dll == null ? "compile failed" : "DLL: " + dll.Length + " bytes");
+            return dll == null ? 1 : 0;
+        }
+
+        /// <summary>
+        /// Puts stubs/ (vbnc) on PATH and loads the platform stand-in's definitions for the workbook.
+        /// </summary>
+        private static void UseCompilerAndPlatform(string workbook)
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "stubs", "vbnc")))
+            {
+                dir = dir.Parent;
+            }
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(dir.FullName, "stubs") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+            // parameters without a Type column come from the platform: the stand-in's definitions for the workbook's name
+            FileData.Instance.CurrentEquipmentType = Path.GetFileNameWithoutExtension(workbook);
+            if (File.Exists(Path.ChangeExtension(workbook, ".platform.xml")))
+            {
+                ((PlatformServiceStandIn)DBServiceClient.Instance.EGIPlatformService).Load(Path.ChangeExtension(workbook, ".platform.xml"));
+            }
         }
 
         /// <summary>
@@ -92,6 +128,7 @@ namespace EdsExample
         /// </summary>
         private static void Save(string workbook, List<EpdRangeInfoDto> ranges)
         {
+            UseCompilerAndPlatform(workbook);
             FileData.Instance.DocumentNo = Path.GetFileNameWithoutExtension(workbook);
             FileData.Instance.PCNo = "PC-001";
             FileData.Instance.FileType = (FileTypeFlag)1;
@@ -101,7 +138,8 @@ namespace EdsExample
             FileData.Instance.FileLanguage = "en";
             var progress = FrmSavingLoad.GetInstance();
             progress.StartProgress(1);
-            var editor = new SampleEditor(ranges, Read(ranges));
+            Read(ranges);
+            var editor = new SampleEditor(ranges, CommonDataCache.Instance().GetAllCacheData());
             progress.StopProgress(1);
             progress.StartProgress(2);
             editor.References.Collect();

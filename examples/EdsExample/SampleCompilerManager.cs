@@ -1,16 +1,14 @@
-using System.Collections.Generic;
 using Jalnovik.EDS.ExcelAddIn.Business.Base;
+using Velririx.EDS.ExcelAddIn.DataCache;
 
 namespace EdsExample
 {
     /// <summary>
-    /// Compiles the sample document's rules into its DLL: the data is the entities read into the editor's cache,
-    /// the VB code is SampleCompiler's.
+    /// Compiles the sample document's rules into its DLL: the entities of every range (from the editor's cache,
+    /// or read now) go into CommonDataCache, where SampleCompiler takes them from.
     /// </summary>
     public class SampleCompilerManager : CompilerMangaerBase
     {
-        private Dictionary<string, object> data;
-
         public SampleCompilerManager(EditorInterface editor)
             : base(editor)
         {
@@ -19,10 +17,9 @@ namespace EdsExample
         protected override void ReadData()
         {
             var read = new ExcelEntityRead(CompileData.RangeConfigInfo, CompileData.CacheReadedData);
-            data = new Dictionary<string, object>();
             foreach (var range in CompileData.RangeConfigInfo)
             {
-                data[range.RangeFullInfo.Name] = read.GetDataEntity(range.RangeFullInfo.Name);
+                CommonDataCache.Instance().SetRealData(range.RangeFullInfo.Name, read.GetDataEntity(range.RangeFullInfo.Name));
             }
         }
 
@@ -32,7 +29,7 @@ namespace EdsExample
 
         protected override string CompileCode()
         {
-            throw new System.NotImplementedException("SampleCompiler (h-c5a)");
+            return new SampleCompiler(CompileData.RangeConfigInfo).Compile();
         }
     }
 }

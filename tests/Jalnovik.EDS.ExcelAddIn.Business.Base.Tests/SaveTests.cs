@@ -2,11 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.IO;
 using EdsExample;
+using ExcelHost;
+using Jalnovik.EDS.ExcelAddIn.AddIn;
+using Jalnovik.EDS.ExcelAddIn.Commons;
+using Jalnovik.EDS.ExcelAddIn.Commons.ViewException;
 using Jalnovik.EDS.ExcelAddIn.Core.Const;
 using Jalnovik.EDS.ExcelAddIn.Core.Exception;
 using Jalnovik.EDS.ExcelAddIn.DataEntityBase;
 using Jalnovik.EGI.PlatformService.Contract.Dto;
+using OfficeOpenXml;
 using Velririx.EDS.EPD.File.Data;
 using Velririx.EDS.ExcelAddIn.DataCache;
 using Velririx.EDS.Services.PlatformClient;
@@ -25,7 +31,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
         private readonly Dictionary<string, object> cacheBefore = CommonDataCache.Instance().GetAllCacheData();
         private readonly Dictionary<System.Reflection.PropertyInfo, object> fileBefore;
         private readonly bool? ignoreBefore = FileData.Instance.ShareParameter.IgnoreCheckout;
-        private readonly int dllsBefore, uploadsBefore, propsBefore;
+        private readonly int dllsBefore, uploadsBefore, propsBefore, paramsBefore;
 
         public SaveTests()
         {
@@ -33,6 +39,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
             dllsBefore = platform.SavedDlls.Count;
             uploadsBefore = platform.ExcelUploads.Count;
             propsBefore = platform.DbProperties.Count;
+            paramsBefore = platform.Parameters.Count;
             FileData.Instance.DocumentNo = "D-1";
             FileData.Instance.PCNo = "PC-1";
             FileData.Instance.FileType = (FileTypeFlag)1;
@@ -53,6 +60,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
             platform.SavedDlls.RemoveRange(dllsBefore, platform.SavedDlls.Count - dllsBefore);
             platform.ExcelUploads.RemoveRange(uploadsBefore, platform.ExcelUploads.Count - uploadsBefore);
             platform.DbProperties.RemoveRange(propsBefore, platform.DbProperties.Count - propsBefore);
+            platform.Parameters.RemoveRange(paramsBefore, platform.Parameters.Count - paramsBefore);
             foreach (var name in CommonDataCache.Instance().GetAllCacheData().Keys)
             {
                 CommonDataCache.Instance().SetRealData(name, cacheBefore.ContainsKey(name) ? cacheBefore[name] : null);
@@ -79,6 +87,69 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
             var read = new ExcelEntityRead(configs.ToList(), cache);
             configs.ToList().ForEach(c => read.GetDataEntity(c.RangeFullInfo.Name));
             return new SampleEditor(configs.ToList(), cache);
+        }
+
+        /// <summary>
+        /// The example's sample workbook, its first formula (Area = L*W) replaced, opened and read (into the editor
+        /// and CommonDataCache); the platform stand-in gets the sample's parameter definitions.
+        /// </summary>
+        private SampleEditor Sample(string areaFormula)
+        {
+            var dir = new DirectoryInfo(Path.GetDirectoryName(new Uri(typeof(SaveTests).Assembly.CodeBase).LocalPath));
+            while (!File.Exists(Path.Combine(dir.FullName, "examples", "Sample.xlsx")))
+            {
+                dir = dir.Parent;
+            }
+            var sample = Path.Combine(dir.FullName, "examples", "Sample");
+            var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".xlsx");
+            using (var package = new ExcelPackage(new FileInfo(sample + ".xlsx")))
+            {
+                package.Workbook.Worksheets["Rules"].Cells.First(c => c.Text == "L*W").Value = areaFormula;
+                package.SaveAs(new FileInfo(path));
+            }
+            ExcelApplication.OpenWorkbook(path);
+            File.Delete(path);
+            platform.Load(sample + ".platform.xml");
+            FileData.Instance.CurrentEquipmentType = "Sample";
+            var editor = Editor(DataContractSerializeHelper<List<EpdRangeInfoDto>>.UnPackFromFile(sample + ".ranges.xml").ToArray());
+            editor.CacheReadedData.ToList().ForEach(o => CommonDataCache.Instance().SetRealData(o.Key, o.Value));
+            return editor;
+        }
+
+        [Fact]
+        public void SaveData_SavesTheReferencesAndTheDllOfTheSampleWithProgressShown()
+        {
+            VbCompiler.EnsureOnPath();
+            var editor = Sample("L*W");
+            editor.References.Collect();
+            editor.SaveData();
+
+            var dll = platform.SavedDlls.Last();
+            Assert.Equal("D-1 PC-1 1 Rule 0", string.Join(" ", dll.DrawingNumber, dll.PCNo, dll.DllType, dll.DocumentType, dll.FileFlag));
+            Assert.Equal(new byte[] { 0x4D, 0x5A }, dll.DllFile.Take(2));
+            Assert.Contains("Function() L*W,\"Area\")", dll.ProgramCode);
+            Assert.Equal(uploadsBefore + 1, platform.ExcelUploads.Count);
+            Assert.Contains("\"Formula\":[{", System.Text.Encoding.UTF8.GetString(platform.ExcelUploads.Last().Data));
+            Assert.Equal(new[] { "L", "W", "H", "Qty", "Area", "Volume", "Ratio" }, editor.References.RefParas.Select(p => p.Name));
+            var progress = FrmSavingLoad.GetInstance();
+            Assert.True(progress.Visible);
+            Assert.Equal("Saving: step 3 done.", progress.Controls[0].Text);
+            progress.Close();
+        }
+
+        [Fact]
+        public void SaveData_AFormulaThatDoesNotCompileThrowsItsRangeAndRowAndSavesNoDll()
+        {
+            VbCompiler.EnsureOnPath();
+            var editor = Sample("L*W*Depth");
+
+            var error = Assert.Throws<InputErrorsException>(() => editor.SaveData());
+            FrmSavingLoad.GetInstance().Close();
+            Assert.Equal(InformationType.CompilationError, error.Type);
+            Assert.Equal("Formula 2", error.Errors.Select(e => e.RangeName + " " + e.Range.Start.Row).Single());
+            Assert.Contains("Depth", error.Message);
+            Assert.Equal(dllsBefore, platform.SavedDlls.Count);
+            Assert.Equal(uploadsBefore + 1, platform.ExcelUploads.Count); // the data upload comes first
         }
 
         /// <summary>
