@@ -36,6 +36,15 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
             return this;
         }
 
+        /// <summary>
+        /// Names a block of cells without writing to them.
+        /// </summary>
+        public TestWorkbook Name(string name, int row, int column, int rows, int columns)
+        {
+            package.Workbook.Names.Add(name, sheet.Cells[row, column, row + rows - 1, column + columns - 1]);
+            return this;
+        }
+
         public void Open()
         {
             var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".xlsx");
