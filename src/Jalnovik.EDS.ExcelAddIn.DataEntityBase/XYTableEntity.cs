@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Jalnovik.EDS.ExcelAddIn.DataEntityBase
 {
@@ -12,5 +13,10 @@ namespace Jalnovik.EDS.ExcelAddIn.DataEntityBase
         /// Table number.
         /// </summary>
         public string TNo { get; set; }
+
+        /// <summary>
+        /// Entities split from a vertical (Y) logic table, one per result row.
+        /// </summary>
+        public List<XYTableEntity> SubEntityList { get; set; }
     }
 }

@@ -40,14 +40,6 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.LogicTable.Reader
                         break;
                     }
                 }
-                for (int j = column; j < tableCResultMaxCol + column; j++)
-                {
-                    if (!string.IsNullOrEmpty(TempCache.GetCellDataBySheetPos(row + pair.Value.Height - 1, column)))
-                    {
-                        tableCReluntRowCount += 1;
-                        break;
-                    }
-                }
             }
             else
             {
