@@ -74,7 +74,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
             bool result = false;
             associate.ForEach(o =>
             {
-                result = CheckAttachRangeConfig(attach, o);
+                result |= CheckAttachRangeConfig(attach, o);
             });
             return result;
         }
