@@ -158,6 +158,13 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.RunItemBase
         {
         }
 
+        /// <summary>
+        /// Fills the BOM: the drawing of BomItem and the lines of the P-BOM tables.
+        /// </summary>
+        public virtual void ComputeBom()
+        {
+        }
+
         public virtual void SetCADInfo()
         {
         }
