@@ -191,6 +191,14 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.RunItemBase
         {
         }
 
+        /// <summary>
+        /// Hidden parameters of the CAD output configuration page (key, value).
+        /// </summary>
+        public virtual List<KeyValuePair<string, object>> GetOutputCADPropertyList()
+        {
+            return new List<KeyValuePair<string, object>>();
+        }
+
         public virtual List<DBPropertyInfo> GetOutputPropertyList()
         {
             return new List<DBPropertyInfo>();

@@ -700,7 +700,6 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                     compiler.ResultCompiler = resultCompiler;
                     compiler.VariableList = this.AllVariables;
                     compiler.Compile(rowData);
-                    fun.AddStatement(new VBStatementConst(resultCompiler.CreatedFunction.GenCallString()));
                 }
                 else
 				{

@@ -1,37 +1,30 @@
 using System.Collections.Generic;
+using System.Linq;
+using Velririx.EDS.Services.PlatformClient;
 
 namespace Jalnovik.EDS.ExcelAddIn.Commons
 {
     /// <summary>
-    /// In-memory cache of business data that the host fills (part number → drawing number).
+    /// Cache of business data asked from the platform service (part number → drawing number).
     /// </summary>
     public static class BusinessCache
     {
         private static readonly Dictionary<string, string> partDrawingDic = new Dictionary<string, string>();
 
         /// <summary>
-        /// Records the drawing number of a part number.
-        /// </summary>
-        public static void AddPartDrawing(string partNumber, string drawingNumber)
-        {
-            partDrawingDic[partNumber] = drawingNumber;
-        }
-
-        /// <summary>
-        /// Drawing numbers of the given part numbers; unknown part numbers are left out.
+        /// Drawing numbers of the given part numbers; those not cached yet are asked from the platform, unknown ones are left out.
         /// </summary>
         public static Dictionary<string, string> GetPartDrawingDic(List<string> partNumberList)
         {
-            var result = new Dictionary<string, string>();
-            foreach (var partNumber in partNumberList)
+            var missing = partNumberList.Where(p => p != null && !partDrawingDic.ContainsKey(p)).ToList();
+            if (missing.Count > 0)
             {
-                string drawingNumber;
-                if (partNumber != null && partDrawingDic.TryGetValue(partNumber, out drawingNumber))
+                foreach (var pair in DBServiceClient.Instance.EGIPlatformService.GetPartDrawingDic(missing))
                 {
-                    result[partNumber] = drawingNumber;
+                    partDrawingDic[pair.Key] = pair.Value;
                 }
             }
-            return result;
+            return partNumberList.Where(p => p != null && partDrawingDic.ContainsKey(p)).Distinct().ToDictionary(p => p, p => partDrawingDic[p]);
         }
     }
 }

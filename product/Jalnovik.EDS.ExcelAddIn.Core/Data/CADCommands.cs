@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Jalnovik.EDS.ExcelAddIn.Core.Data
 {
     /// <summary>
@@ -16,5 +18,10 @@ namespace Jalnovik.EDS.ExcelAddIn.Core.Data
         public string EngineeringDrawingEx { get; set; }
 
         public string ModelName { get; set; }
+
+        /// <summary>
+        /// Options of the Commands tab (SetCADInfo adds key/value pairs).
+        /// </summary>
+        public List<KeyValuePair<string, object>> Commands { get; } = new List<KeyValuePair<string, object>>();
     }
 }

@@ -25,6 +25,11 @@ namespace Jalnovik.EGI.PlatformService.Contract
         List<EpdDbPropertyDto> QueryAllDbProperty();
 
         /// <summary>
+        /// The drawing numbers of those of <paramref name="partNumbers"/> the platform knows (part number → drawing number).
+        /// </summary>
+        Dictionary<string, string> GetPartDrawingDic(List<string> partNumbers);
+
+        /// <summary>
         /// Stores a compiled rule DLL.
         /// </summary>
         void SaveDllInfo(EpdDllFileInfo dllInfo);

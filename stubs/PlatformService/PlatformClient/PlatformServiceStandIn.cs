@@ -11,8 +11,8 @@ namespace Velririx.EDS.Services.PlatformClient
 {
     /// <summary>
     /// In-process platform service. It answers parameter and DB property queries from the definitions it holds
-    /// (added to <see cref="Parameters"/>/<see cref="DbProperties"/> or read by <see cref="Load"/>) and keeps
-    /// what is uploaded to it. Its data file is this class written by DataContractSerializer (the two definition lists).
+    /// (added to <see cref="Parameters"/>/<see cref="DbProperties"/>/<see cref="PartDrawings"/> or read by <see cref="Load"/>) and keeps
+    /// what is uploaded to it. Its data file is this class written by DataContractSerializer (the definition lists and the drawing numbers).
     /// </summary>
     [DataContract(Name = "PlatformData", Namespace = "")]
     public class PlatformServiceStandIn : IPlatformService
@@ -21,6 +21,7 @@ namespace Velririx.EDS.Services.PlatformClient
         {
             Parameters = new List<ParameterDefinition>();
             DbProperties = new List<EpdDbPropertyDto>();
+            PartDrawings = new Dictionary<string, string>();
             SavedDlls = new List<EpdDllFileInfo>();
             ExcelUploads = new List<ExcelDataUpload>();
         }
@@ -36,6 +37,12 @@ namespace Velririx.EDS.Services.PlatformClient
         /// </summary>
         [DataMember(Order = 1)]
         public List<EpdDbPropertyDto> DbProperties { get; set; }
+
+        /// <summary>
+        /// Drawing numbers by part number.
+        /// </summary>
+        [DataMember(Order = 2)]
+        public Dictionary<string, string> PartDrawings { get; set; }
 
         /// <summary>
         /// Every DLL passed to <see cref="SaveDllInfo"/>.
@@ -67,6 +74,14 @@ namespace Velririx.EDS.Services.PlatformClient
             {
                 DbProperties.AddRange(data.DbProperties);
             }
+
+            if (data.PartDrawings != null)
+            {
+                foreach (var pair in data.PartDrawings)
+                {
+                    PartDrawings[pair.Key] = pair.Value;
+                }
+            }
         }
 
         public EpdParameterDto GetParameter(string equipmentType, string name)
@@ -82,6 +97,11 @@ namespace Velririx.EDS.Services.PlatformClient
         public List<EpdDbPropertyDto> QueryAllDbProperty()
         {
             return new List<EpdDbPropertyDto>(DbProperties);
+        }
+
+        public Dictionary<string, string> GetPartDrawingDic(List<string> partNumbers)
+        {
+            return partNumbers.Where(PartDrawings.ContainsKey).Distinct().ToDictionary(p => p, p => PartDrawings[p]);
         }
 
         public void SaveDllInfo(EpdDllFileInfo dllInfo)

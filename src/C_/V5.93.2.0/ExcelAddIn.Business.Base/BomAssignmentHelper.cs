@@ -48,7 +48,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                 string expression = string.Empty;
                 if (info.IsInDictionary())
                 {
-                    expression = (bomVar as VBBomItem).AddItem(
+                    expression = bomVar.CallFunction("AddItem",
                         VBCodeGenMisc.StringLiteral(prop), 
                         VBFunctionLibrary.BomValueToString(value, info.DataType));
                 }
