@@ -176,12 +176,27 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.RunItemBase
         {
         }
 
+        /// <summary>
+        /// Fills the BOM: the drawing of BomItem and the lines of the P-BOM tables.
+        /// </summary>
+        public virtual void ComputeBom()
+        {
+        }
+
         public virtual void SetCADInfo()
         {
         }
 
         public virtual void SetCADTitleInfo()
         {
+        }
+
+        /// <summary>
+        /// Hidden parameters of the CAD output configuration page (key, value).
+        /// </summary>
+        public virtual List<KeyValuePair<string, object>> GetOutputCADPropertyList()
+        {
+            return new List<KeyValuePair<string, object>>();
         }
 
         public virtual List<DBPropertyInfo> GetOutputPropertyList()
