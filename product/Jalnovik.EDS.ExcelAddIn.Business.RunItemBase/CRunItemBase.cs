@@ -217,6 +217,18 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.RunItemBase
             isSet = !this.readUnsetParameter;
         }
 
+        /// <summary>
+        /// SetValue for a formula whose value VB types otherwise, e.g. NA (Function() Nothing) or a whole number
+        /// for a Number parameter: the value is converted to the parameter's type.
+        /// </summary>
+        public void SetValue<T>(ref T field, ref bool isSet, Func<object> value, string name)
+        {
+            this.readUnsetParameter = false;
+            object result = value();
+            field = result == null ? default(T) : (T)Convert.ChangeType(result, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T), CultureInfo.InvariantCulture);
+            isSet = !this.readUnsetParameter;
+        }
+
         public void AssigmentValue<T>(ref T target, T value)
         {
             target = value;

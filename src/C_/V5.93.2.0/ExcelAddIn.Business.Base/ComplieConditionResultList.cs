@@ -421,7 +421,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
         {
             bool bolOfFirstCondition = false;
             bool blnIsFirstCondition = true;
-            foreach (CustomKeyValuePair p in obj.Conditions)
+            foreach (CustomKeyValuePair p in obj.Conditions.Where(o => o.Key != null))
             {
                 bool itemIsElse = SystemKey.IsElse(p.Value);
                 if (blnIsFirstCondition)

@@ -406,7 +406,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
           formulaCompileResult.IsSigleValue = false;
           bool flag = false;
           if (conditionResultList.DataList.Count > 0 && conditionResultList.DataList[0].Conditions.Count > 0)
-            flag = Enumerable.ToList<CustomKeyValuePair>(conditionResultList.DataList[0].Conditions).TrueForAll((Predicate<CustomKeyValuePair>) (o =>  o.Key.ToLower() != "#expression" && !conditionResultList.FindVariable(o.Key).Type.IsArray));
+            flag = Enumerable.ToList<CustomKeyValuePair>(conditionResultList.DataList[0].Conditions).TrueForAll((Predicate<CustomKeyValuePair>) (o =>  o.Key == null || o.Key.ToLower() != "#expression" && !conditionResultList.FindVariable(o.Key).Type.IsArray));
           conditionResultList.IsFormula3D = formulaCompileResult.VariableResult is VBArrayVariable && !flag;
           conditionResultList.Compile();
         }

@@ -124,7 +124,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
             //Step4: 处理返回值的情况。
             if (this.ReturnValueParser == null)
             {
-                OwnerFunction.AddStatement(resultCompiler.ResultDealer.CreatedFunction.GenCallStatement());
+                OwnerFunction.AddStatement(resultCompiler.ResultDealer.CreatedFunction.GenCallStatement("\"\""));
             }
             else
             {

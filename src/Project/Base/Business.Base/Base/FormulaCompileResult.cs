@@ -50,6 +50,11 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                 assignCode.AddStatement(new VBStatementConst(rightOper));
                 return;
             }
+            if (Jalnovik.EDS.ExcelAddIn.Core.Const.SystemKey.Is_(rightOper))
+            {
+                assignCode.AddStatement(new VBStatementConst(isFormula3D ? "Continue For" : "Return False"));
+                return;
+            }
             string name = VariableResult.GetFullName(isFormula3D);
             DataType type = VariableResult.Type.Clone(); type.IsArray = false;
             this.SpecialAnalyze.ClassObject = this.ClassObject;
