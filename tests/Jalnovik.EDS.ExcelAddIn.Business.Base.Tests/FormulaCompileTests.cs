@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
-using EdsExample;
 using Jalnovik.EDS.ExcelAddIn.Business.RunItemBase;
 using Jalnovik.EDS.ExcelAddIn.Commons.Data;
 using Jalnovik.EGI.PlatformService.Contract.Dto;
-using Velririx.EDS.EPD.File.Data;
-using Velririx.EDS.ExcelAddIn.DataCache;
 using Xunit;
 using static Jalnovik.EDS.ExcelAddIn.Business.Base.Tests.TestWorkbook;
 
@@ -25,30 +22,12 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
         private static readonly string[] Internals = { "Len:Number", "Area:Number", "Kind:Text", "Cnt:Number", "H:Number", "D:Number",
             "Gap:Number", "Note:Text", "Depth:3DNumber", "Top:3DNumber" };
 
-        private readonly string equipmentType = FileData.Instance.CurrentEquipmentType;
-        private readonly CompileContext context = CompileContext.Instance();
-        private readonly object[] contextState;
-        private byte[] dll;
-
-        public FormulaCompileTests()
-        {
-            VbCompiler.EnsureOnPath();
-            FileData.Instance.CurrentEquipmentType = "FORMULA-TEST";
-            contextState = new object[] { context.PropertyList, context.RangeList, context.InputParamList, context.InternalParamList, context.SystemVariable };
-        }
+        private readonly CompileState state = new CompileState();
+        private Type itemType;
 
         public void Dispose()
         {
-            FileData.Instance.CurrentEquipmentType = equipmentType;
-            foreach (var name in new[] { "Input", "Internal", "Formula", "PropFormula" })
-            {
-                CommonDataCache.Instance().SetRealData(name, null);
-            }
-            context.PropertyList = (List<EpdDbPropertyDto>)contextState[0];
-            context.RangeList = (List<EpdRangeInfoDto>)contextState[1];
-            context.InputParamList = (List<VBVariable>)contextState[2];
-            context.InternalParamList = (List<VBVariable>)contextState[3];
-            context.SystemVariable = (List<VBVariable>)contextState[4];
+            state.Dispose();
         }
 
         [Fact]
@@ -194,10 +173,11 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
                 ranges.Add(Cfg("PropFormula", "PropFormulaReader", "PropertyName,FormulaDetailLinkupValue", "*PropertyName:Name", "FormulaDetailLinkupValue:Formula"));
             }
             book.Open();
-            CompileRun.Read(ranges);
             List<ErrorInformation> errors;
-            var vb = CompileRun.Compile(ranges, out errors, out dll);
+            CRunItemBase item;
+            var vb = state.Run(ranges, out errors, out item);
             Assert.Empty(errors.Select(e => e.Message + ": " + e.CodeLine));
+            itemType = item.GetType();
             return Regex.Replace(string.Join("\n", vb.Split('\r', '\n').Select(l => l.Trim()).Where(l => l.Length > 0)), @"(?<=(Assign\w*|DoWhile|tempLevel)_?)\d+", "#");
         }
 
@@ -214,7 +194,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
         /// </summary>
         private Dictionary<string, object> Run(string input)
         {
-            var item = (CRunItemBase)Activator.CreateInstance(Assembly.Load(dll).GetType("SheetRunItem"));
+            var item = (CRunItemBase)Activator.CreateInstance(itemType);
             item.SetInputParameter((input ?? "L=2,W=3").Split(',').ToDictionary(p => p.Split('=')[0], p => p.Split('=')[1]));
             item.ComputeInternalParameter();
             return item.GetType().GetProperties().Select(p => new KeyValuePair<string, object>(p.Name, p.GetValue(item, null)))
