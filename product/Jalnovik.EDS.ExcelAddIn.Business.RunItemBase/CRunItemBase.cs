@@ -217,6 +217,19 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.RunItemBase
             isSet = !this.readUnsetParameter;
         }
 
+        /// <summary>
+        /// An NA result (Function() Nothing) gives VB nothing to infer T from; the field alone fixes it. VB may pick
+        /// this overload for other results too (Function() 2 into a Double?), hence the conversion.
+        /// </summary>
+        public void SetValue<T>(ref T field, ref bool isSet, Func<object> value, string name)
+        {
+            this.SetValue(ref field, ref isSet, () =>
+            {
+                object result = value();
+                return result == null ? default(T) : (T)Convert.ChangeType(result, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
+            }, name);
+        }
+
         public void AssigmentValue<T>(ref T target, T value)
         {
             target = value;

@@ -95,5 +95,96 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
                 }
             }
         }
+
+        [Fact]
+        public void XYTablesAndAScript_RunInComputeInternalParameter()
+        {
+            var book = new TestWorkbook("Ct").Name("XLogic_T1", 11, 2, 3, 3).Name("SingleColumnConditionValue_T1", 11, 2, 3, 2)
+                .Name("XLogic_T2", 14, 2, 2, 3).Name("SingleColumnConditionValue_T2", 14, 2, 2, 2)
+                .Range("XYTable", 10, 1, Row("TNo", "Condition", null, null), Row("T1", "H", "R:1"), Row(null, "100", "0.5"), Row(null, "200", "0.8"), Row("T2", "L", "R:1"), Row(null, "1000", "1"))
+                .Range("Script", 10, 6, Row("Script"), Row("Area = L * H"), Row("Ratio = Area * CDbl(DataDictionary(\"T1\")(1)(1).Value)"));
+            using (var state = new CompileState("Qty:Number"))
+            {
+                List<ErrorInformation> errors;
+                CRunItemBase item;
+                var vb = state.Run(Parameters(book, Conditions(Cfg("XYTable", "XYTableReader", "TNo", "*TNo", "Condition"), 2), Cfg("Script", "FormulaScriptReader", "Text", "*Text:Script")), out errors, out item);
+
+                Assert.Empty(errors);
+                Assert.Contains("Public Sub XYTableFunction()\nAssignXYTableT1r11c13()\nAssignXYTableT2r14c15()\nEnd Sub", vb.Replace("\r", ""));
+                Assert.Contains("Public Overrides Sub ComputeInternalParameter()\nXYTableFunction()\nFormulaScript()\nEnd Sub", vb.Replace("\r", ""));
+                item.SetInputParameter(new Dictionary<string, string> { { "L", "1000" }, { "H", "200" }, { "Qty", "1" } });
+                item.ComputeInternalParameter();
+                Assert.Equal(new[] { "T1: H=100 R:1=0.5 | H=200 R:1=0.8", "T2: L=1000 R:1=1" }, item.DataDictionary.Select(t => t.Key + ": " + string.Join(" | ", t.Value.Select(r => string.Join(" ", r.Select(c => c.Key + "=" + c.Value))))));
+                Assert.Equal(160000.0, CompileState.Get(item, "Ratio"));
+            }
+        }
+
+        [Fact]
+        public void CheckInputParaRange_AnOutOfRangeParameterBeforeTheLastMakesTheBomNonStandard()
+        {
+            using (var state = new CompileState("Qty:Number"))
+            {
+                List<ErrorInformation> errors;
+                CRunItemBase item;
+                var vb = state.Run(Parameters(new TestWorkbook("Ct")), out errors, out item);
+
+                Assert.Contains("ParaInRange=True\nParaInRange=IsLInRange(L) And ParaInRange\nParaInRange=IsHInRange(H) And ParaInRange", vb.Replace("\r", ""));
+                item.SetInputParameter(new Dictionary<string, string> { { "L", "1000" }, { "H", "200" }, { "Qty", "2" } });
+                Assert.True(item.Bom.IsStandard);
+                item.SetInputParameter(new Dictionary<string, string> { { "L", "6000" }, { "H", "200" }, { "Qty", "2" } });
+                Assert.False(item.Bom.IsStandard); // the last assignment alone made it True
+            }
+        }
+
+        private static EpdRangeInfoDto Formula()
+        {
+            var formula = Conditions(Cfg("Formula", "FormulaReader", "PropertyName", "*PropertyName:Name", "Condition", "Formula"), 2, "Formula");
+            formula.RangeFullInfo.DataDependRangeList = "Input,Internal";
+            return formula;
+        }
+
+        [Fact]
+        public void ConditionTableResults_NAAssignsNothingAndAnUnderscoreIsNoVBValue()
+        {
+            foreach (var last in new[] { "2", "_" })
+            {
+                var book = new TestWorkbook("Ct").Name("XLogic_Ratio", 21, 2, 3, 2).Name("SingleColumnConditionValue_Ratio", 21, 2, 3, 1)
+                    .Range("Formula", 20, 1, Row("Name", "Condition", null, "Formula"), Row("Ratio", "H", null, null), Row(null, "100", null, "NA"), Row(null, "200", null, last));
+                using (var state = new CompileState("Qty:Number"))
+                {
+                    List<ErrorInformation> errors;
+                    CRunItemBase item;
+                    var vb = state.Run(Parameters(book, Formula()), out errors, out item).Replace("\r", "");
+
+                    Assert.Contains("If ((Equal(H,100))) Then\nSetValue(Me.__Ratio, Me.__Ratioisset,Function() Nothing,\"Ratio\")", vb);
+                    if (last == "_") // only a formula without a table turns '_' into Return False; in a table it stays VB text
+                    {
+                        Assert.Equal(new[] { "Formula 21-23 SetValue(Me.__Ratio, Me.__Ratioisset,Function() _,\"Ratio\")" },
+                            errors.Select(e => e.RangeName + " " + e.Range.Start.Row + "-" + e.Range.End.Row + " " + e.CodeLine.Trim()).Distinct());
+                        continue;
+                    }
+                    foreach (var c in new[] { "100 NA", "200 2", "300 _" })
+                    {
+                        item.Bom = new CBom();
+                        item.SetInputParameter(new Dictionary<string, string> { { "L", "1000" }, { "H", c.Split(' ')[0] }, { "Qty", "1" } });
+                        item.ComputeInternalParameter();
+                        Assert.Equal(c.Split(' ')[1], item.Bom.InternalParamList["Ratio"]);
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public void AFormulaRangeMissingFromTheWorkbook_StopsTheReadWithTheReadersMessage()
+        {
+            using (var state = new CompileState("Qty:Number"))
+            {
+                List<ErrorInformation> errors;
+                CRunItemBase item;
+                var e = Record.Exception(() => state.Run(Parameters(new TestWorkbook("Ct"), Formula()), out errors, out item));
+
+                Assert.Equal("Range Formula: no column matches the configured ID column PropertyName.", e.InnerException.Message);
+            }
+        }
     }
 }

@@ -150,11 +150,12 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
             retFun.IsOverride = false;
             List<VBVariable> arrayList = new List<VBVariable>();
             VBAnd andBoolean = new VBAnd();
+            retFun.AddStatement(new VBStatementConst(VBCodeGenMisc.Assigment(VBFunctionLibrary.ParaInRange, "True")));
             foreach (VBVariable var in this.InputVariableList)
             {
                 if (!var.Type.IsArray)
                 {
-                    retFun.AddStatement(new VBStatementConst(VBCodeGenMisc.Assigment(VBFunctionLibrary.ParaInRange, var.GenCallInRangeFunction(var.Name))));
+                    retFun.AddStatement(new VBStatementConst(VBCodeGenMisc.Assigment(VBFunctionLibrary.ParaInRange, var.GenCallInRangeFunction(var.Name) + " And " + VBFunctionLibrary.ParaInRange)));
                 }
                 else if (var.Type.IsArray)
                 {
@@ -174,7 +175,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                     forLoop = VBFor.GetFor_i_0();
                     arr.IndexerName = forLoop.LoopFactor.Name;
                     forLoop.LoopEndValue = arr.Length + " - 1";
-                    forLoop.AddStatement(new VBStatementConst(VBCodeGenMisc.Assigment(VBFunctionLibrary.ParaInRange, arr.GenCallInRangeFunction(arr.GetArrayVisitor()))));
+                    forLoop.AddStatement(new VBStatementConst(VBCodeGenMisc.Assigment(VBFunctionLibrary.ParaInRange, arr.GenCallInRangeFunction(arr.GetArrayVisitor()) + " And " + VBFunctionLibrary.ParaInRange)));
                     retFun.AddStatement(forLoop);
                 }
             }
