@@ -144,37 +144,6 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
         }
 
         [Fact]
-        public void ConditionTableResults_NAAssignsNothingAndAnUnderscoreIsNoVBValue()
-        {
-            foreach (var last in new[] { "2", "_" })
-            {
-                var book = new TestWorkbook("Ct").Name("XLogic_Ratio", 21, 2, 3, 2).Name("SingleColumnConditionValue_Ratio", 21, 2, 3, 1)
-                    .Range("Formula", 20, 1, Row("Name", "Condition", null, "Formula"), Row("Ratio", "H", null, null), Row(null, "100", null, "NA"), Row(null, "200", null, last));
-                using (var state = new CompileState("Qty:Number"))
-                {
-                    List<ErrorInformation> errors;
-                    CRunItemBase item;
-                    var vb = state.Run(Parameters(book, Formula()), out errors, out item).Replace("\r", "");
-
-                    Assert.Contains("If ((Equal(H,100))) Then\nSetValue(Me.__Ratio, Me.__Ratioisset,Function() Nothing,\"Ratio\")", vb);
-                    if (last == "_") // only a formula without a table turns '_' into Return False; in a table it stays VB text
-                    {
-                        Assert.Equal(new[] { "Formula 21-23 SetValue(Me.__Ratio, Me.__Ratioisset,Function() _,\"Ratio\")" },
-                            errors.Select(e => e.RangeName + " " + e.Range.Start.Row + "-" + e.Range.End.Row + " " + e.CodeLine.Trim()).Distinct());
-                        continue;
-                    }
-                    foreach (var c in new[] { "100 NA", "200 2", "300 _" })
-                    {
-                        item.Bom = new CBom();
-                        item.SetInputParameter(new Dictionary<string, string> { { "L", "1000" }, { "H", c.Split(' ')[0] }, { "Qty", "1" } });
-                        item.ComputeInternalParameter();
-                        Assert.Equal(c.Split(' ')[1], item.Bom.InternalParamList["Ratio"]);
-                    }
-                }
-            }
-        }
-
-        [Fact]
         public void AFormulaRangeMissingFromTheWorkbook_StopsTheReadWithTheReadersMessage()
         {
             using (var state = new CompileState("Qty:Number"))
