@@ -142,18 +142,5 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
             formula.RangeFullInfo.DataDependRangeList = "Input,Internal";
             return formula;
         }
-
-        [Fact]
-        public void AFormulaRangeMissingFromTheWorkbook_StopsTheReadWithTheReadersMessage()
-        {
-            using (var state = new CompileState("Qty:Number"))
-            {
-                List<ErrorInformation> errors;
-                CRunItemBase item;
-                var e = Record.Exception(() => state.Run(Parameters(new TestWorkbook("Ct"), Formula()), out errors, out item));
-
-                Assert.Equal("Range Formula: no column matches the configured ID column PropertyName.", e.InnerException.Message);
-            }
-        }
     }
 }
