@@ -135,12 +135,5 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
                 Assert.False(item.Bom.IsStandard); // the last assignment alone made it True
             }
         }
-
-        private static EpdRangeInfoDto Formula()
-        {
-            var formula = Conditions(Cfg("Formula", "FormulaReader", "PropertyName", "*PropertyName:Name", "Condition", "Formula"), 2, "Formula");
-            formula.RangeFullInfo.DataDependRangeList = "Input,Internal";
-            return formula;
-        }
     }
 }
