@@ -61,6 +61,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
             platform.ExcelUploads.RemoveRange(uploadsBefore, platform.ExcelUploads.Count - uploadsBefore);
             platform.DbProperties.RemoveRange(propsBefore, platform.DbProperties.Count - propsBefore);
             platform.Parameters.RemoveRange(paramsBefore, platform.Parameters.Count - paramsBefore);
+            platform.PartDrawings.Clear();
             foreach (var name in CommonDataCache.Instance().GetAllCacheData().Keys)
             {
                 CommonDataCache.Instance().SetRealData(name, cacheBefore.ContainsKey(name) ? cacheBefore[name] : null);
@@ -130,7 +131,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
             Assert.Contains("Function() L*W,\"Area\")", dll.ProgramCode);
             Assert.Equal(uploadsBefore + 1, platform.ExcelUploads.Count);
             Assert.Contains("\"Formula\":[{", System.Text.Encoding.UTF8.GetString(platform.ExcelUploads.Last().Data));
-            Assert.Equal(new[] { "L", "W", "H", "Qty", "Area", "Volume", "Ratio" }, editor.References.RefParas.Select(p => p.Name));
+            Assert.Equal(new[] { "L", "W", "H", "Qty", "Levels", "Area", "Volume", "Ratio", "Kind", "Cnt", "Heights", "Half" }, editor.References.RefParas.Select(p => p.Name));
             var progress = FrmSavingLoad.GetInstance();
             Assert.True(progress.Visible);
             Assert.Equal("Saving: step 3 done.", progress.Controls[0].Text);
