@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using EdsExample;
+using Jalnovik.EDS.ExcelAddIn.Business.RunItemBase;
 using Jalnovik.EDS.ExcelAddIn.Commons;
 using Jalnovik.EDS.ExcelAddIn.Commons.Data;
 using Jalnovik.EDS.ExcelAddIn.Commons.ViewException;
 using Jalnovik.EGI.PlatformService.Contract.Dto;
-using Velririx.EDS.EPD.File.Data;
-using Velririx.EDS.ExcelAddIn.DataCache;
 using Velririx.EDS.Services.PlatformClient;
 using Xunit;
 using static Jalnovik.EDS.ExcelAddIn.Business.Base.Tests.TestWorkbook;
@@ -24,14 +21,10 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
     {
         private readonly PlatformServiceStandIn platform = (PlatformServiceStandIn)DBServiceClient.Instance.EGIPlatformService;
         private readonly List<EpdDbPropertyDto> added = new List<EpdDbPropertyDto>();
-        private readonly List<string> read = new List<string>();
-        private readonly string equipmentType = FileData.Instance.CurrentEquipmentType;
-        private readonly HashSet<string> cached = new HashSet<string>(FileData.Instance.ParameterDic.Keys);
-        private readonly string[] workFolders = Directory.GetDirectories(AppDomain.CurrentDomain.BaseDirectory);
+        private readonly CompileState state = new CompileState();
 
         public BomCompileTests()
         {
-            VbCompiler.EnsureOnPath();
             // id:member:kind (1 in the item dictionary, 2 a BomItem member)
             foreach (var p in new[] { "1:DrawingNumber:2", "2:Color:1", "3:Params:1", "4:Material:2", "5:Conditions:1", "6:PartNumber:2" })
             {
@@ -39,19 +32,12 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
                 added.Add(new EpdDbPropertyDto { PropId = int.Parse(f[0]), MemberName = f[1], DbColName = f[1].ToUpper(), PropType = 1, CorrespondVariable = int.Parse(f[2]) });
             }
             platform.DbProperties.AddRange(added);
-            FileData.Instance.CurrentEquipmentType = "BOM-TEST";
         }
 
         public void Dispose()
         {
             platform.DbProperties.RemoveAll(added.Contains);
-            FileData.Instance.CurrentEquipmentType = equipmentType;
-            FileData.Instance.ParameterDic.Keys.Where(k => !cached.Contains(k)).ToList().ForEach(k => FileData.Instance.ParameterDic.Remove(k));
-            read.ForEach(n => CommonDataCache.Instance().SetRealData(n, null));
-            foreach (var dir in Directory.GetDirectories(AppDomain.CurrentDomain.BaseDirectory).Except(workFolders))
-            {
-                Directory.Delete(dir, true);
-            }
+            state.Dispose();
         }
 
         /// <summary>
@@ -82,10 +68,8 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
 
         private string Compile(out List<ErrorInformation> errors, params EpdRangeInfoDto[] ranges)
         {
-            read.AddRange(ranges.Select(r => r.RangeFullInfo.Name));
-            CompileRun.Read(ranges.ToList());
-            byte[] dll;
-            return string.Join("\n", CompileRun.Compile(ranges.ToList(), out errors, out dll).Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0));
+            CRunItemBase item;
+            return string.Join("\n", state.Run(ranges.ToList(), out errors, out item).Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0));
         }
 
         private static EpdRangeInfoDto[] Parameters(string sheet)

@@ -59,10 +59,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
 
         public void Dispose()
         {
-            foreach (var key in CommonDataCache.Instance().GetAllCacheData().Keys)
-            {
-                CommonDataCache.Instance().SetRealData(key, cache.ContainsKey(key) ? cache[key] : null);
-            }
+            RestoreCache(cache);
             context.PropertyList = (List<EpdDbPropertyDto>)contextLists[0];
             context.RangeList = (List<EpdRangeInfoDto>)contextLists[1];
             context.InputParamList = (List<VBVariable>)contextLists[2];
@@ -74,9 +71,28 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
             {
                 FileData.Instance.ParameterDic.Remove(key);
             }
-            foreach (var dir in Directory.GetDirectories(AppDomain.CurrentDomain.BaseDirectory).Except(workFolders))
+            foreach (var dir in NewWorkFolders())
             {
                 Directory.Delete(dir, true);
+            }
+        }
+
+        /// <summary>
+        /// The folders made beside the test assembly (CompileTool's work folders) since this state was taken.
+        /// </summary>
+        public List<string> NewWorkFolders()
+        {
+            return Directory.GetDirectories(AppDomain.CurrentDomain.BaseDirectory).Except(workFolders).ToList();
+        }
+
+        /// <summary>
+        /// Puts CommonDataCache back to a copy taken before (GetAllCacheData): ranges cached since are set to null.
+        /// </summary>
+        public static void RestoreCache(Dictionary<string, object> before)
+        {
+            foreach (var key in CommonDataCache.Instance().GetAllCacheData().Keys)
+            {
+                CommonDataCache.Instance().SetRealData(key, before.ContainsKey(key) ? before[key] : null);
             }
         }
     }

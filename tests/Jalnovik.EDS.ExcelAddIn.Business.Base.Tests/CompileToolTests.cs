@@ -1,15 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.IO;
 using System.Linq;
 using Jalnovik.EDS.ExcelAddIn.Business.RunItemBase;
 using Jalnovik.EDS.ExcelAddIn.Commons.Data;
 using Jalnovik.EDS.ExcelAddIn.DataEntityBase;
-using Jalnovik.EGI.PlatformService.Contract.Dto;
-using Velririx.EDS.EPD.File.Data;
 using Velririx.EDS.ExcelAddIn.LanguagePackage;
-using Velririx.EDS.Services.PlatformClient;
 using Xunit;
 
 namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
@@ -21,39 +17,14 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
     [Collection("Excel")]
     public class CompileToolTests : IDisposable
     {
-        private const string Equipment = "COMPILE-TEST";
-
         private static readonly string Head = "Imports System\r\nImports System.Collections.Generic\r\nImports Jalnovik.EDS.ExcelAddIn.Business.RunItemBase\r\n"
             + "Imports Jalnovik.EDS.ExcelAddIn.FunctionLibrary\r\nImports Microsoft.VisualBasic\r\n";
 
-        private readonly PlatformServiceStandIn platform = (PlatformServiceStandIn)DBServiceClient.Instance.EGIPlatformService;
-        private readonly List<ParameterDefinition> added;
-        private readonly string equipmentType = FileData.Instance.CurrentEquipmentType;
-        private readonly HashSet<string> cached = new HashSet<string>(FileData.Instance.ParameterDic.Keys);
-        private readonly string[] workFolders = Directory.GetDirectories(AppDomain.CurrentDomain.BaseDirectory);
-
-        public CompileToolTests()
-        {
-            VbCompiler.EnsureOnPath();
-            added = new[] { "Width:Number", "Height:Number", "Qty:Number", "Code:Text", "DoorType:Text", "Open:YES/NO" }
-                .Select(p => new ParameterDefinition { EquipmentType = Equipment, Parameter = new EpdParameterDto { Name = p.Split(':')[0], DataType = p.Split(':')[1] } })
-                .ToList();
-            platform.Parameters.AddRange(added);
-            FileData.Instance.CurrentEquipmentType = Equipment;
-        }
+        private readonly CompileState state = new CompileState("Width:Number", "Height:Number", "Qty:Number", "Code:Text", "DoorType:Text", "Open:YES/NO");
 
         public void Dispose()
         {
-            platform.Parameters.RemoveAll(added.Contains);
-            FileData.Instance.CurrentEquipmentType = equipmentType;
-            foreach (var key in FileData.Instance.ParameterDic.Keys.Where(k => !cached.Contains(k)).ToList())
-            {
-                FileData.Instance.ParameterDic.Remove(key);
-            }
-            foreach (var dir in NewWorkFolders())
-            {
-                Directory.Delete(dir, true);
-            }
+            state.Dispose();
         }
 
         [Fact]
@@ -67,7 +38,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
             Assert.True(new CompileTool().ComplierAndGetDll(script, out errors, out data));
 
             Assert.Empty(errors);
-            Assert.Empty(NewWorkFolders());
+            Assert.Empty(state.NewWorkFolders());
             var type = System.Reflection.Assembly.Load(data).GetType("SheetRunItem");
             Assert.Equal(typeof(CRunItemBase), type.BaseType);
             var item = Activator.CreateInstance(type);
@@ -214,11 +185,6 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
         private static Dictionary<string, string> Internals(params string[] names)
         {
             return names.ToDictionary(n => n, n => n);
-        }
-
-        private IEnumerable<string> NewWorkFolders()
-        {
-            return Directory.GetDirectories(AppDomain.CurrentDomain.BaseDirectory).Except(workFolders).ToList();
         }
     }
 }

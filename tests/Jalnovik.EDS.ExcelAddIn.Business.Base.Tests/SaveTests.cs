@@ -62,10 +62,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
             platform.DbProperties.RemoveRange(propsBefore, platform.DbProperties.Count - propsBefore);
             platform.Parameters.RemoveRange(paramsBefore, platform.Parameters.Count - paramsBefore);
             platform.PartDrawings.Clear();
-            foreach (var name in CommonDataCache.Instance().GetAllCacheData().Keys)
-            {
-                CommonDataCache.Instance().SetRealData(name, cacheBefore.ContainsKey(name) ? cacheBefore[name] : null);
-            }
+            CompileState.RestoreCache(cacheBefore);
         }
 
         /// <summary>
