@@ -52,15 +52,9 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
             return config;
         }
 
-        private static EpdRangeInfoDto Members(EpdRangeInfoDto config, params string[] columns)
-        {
-            config.ColumnInfoList.Where(c => columns.Contains(c.Name)).ToList().ForEach(c => c.IsCorrespondMember = 1);
-            return config;
-        }
-
         private static EpdRangeInfoDto Condition(EpdRangeInfoDto config, string results, string associate = null)
         {
-            config.RangeCondition = new EpdRangeConditionDto { ColumnName = "Condition", Offset = 0, MaxPropCount = 2, PerPropExcelCol = 1, ResultColumnNameList = results };
+            Conditions(config, 2, results);
             config.RangeFullInfo.AssociateRange = associate;
             config.RangeFullInfo.IsFix = 0;
             return config;

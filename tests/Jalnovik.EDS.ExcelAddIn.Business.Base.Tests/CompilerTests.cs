@@ -16,15 +16,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
     {
         private static EpdRangeInfoDto Cfg(string name, string reader, string members, params string[] columns)
         {
-            var config = Config(name, "Ct", reader, columns);
-            config.ColumnInfoList.Where(c => members.Split(',').Contains(c.Name)).ToList().ForEach(c => c.IsCorrespondMember = 1);
-            return config;
-        }
-
-        private static EpdRangeInfoDto Conditions(EpdRangeInfoDto config, int propCount, string results = null)
-        {
-            config.RangeCondition = new EpdRangeConditionDto { ColumnName = "Condition", MaxPropCount = propCount, PerPropExcelCol = 1, ResultColumnNameList = results, Offset = 0 };
-            return config;
+            return Members(Config(name, "Ct", reader, columns), members.Split(','));
         }
 
         private static List<EpdRangeInfoDto> Parameters(TestWorkbook book, params EpdRangeInfoDto[] more)

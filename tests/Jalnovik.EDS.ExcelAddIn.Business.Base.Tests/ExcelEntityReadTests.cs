@@ -22,18 +22,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
         /// </summary>
         private static EpdRangeInfoDto Cfg(string name, string sheet, string reader, string members, params string[] columns)
         {
-            var config = Config(name, sheet, reader, columns);
-            config.ColumnInfoList.Where(c => members.Split(',').Contains(c.Name)).ToList().ForEach(c => c.IsCorrespondMember = 1);
-            return config;
-        }
-
-        private static EpdRangeInfoDto WithCondition(EpdRangeInfoDto config, int propCount, string results)
-        {
-            config.RangeCondition = new EpdRangeConditionDto
-            {
-                ColumnName = "Condition", Offset = 0, MaxPropCount = propCount, PerPropExcelCol = 1, ResultColumnNameList = results
-            };
-            return config;
+            return Members(Config(name, sheet, reader, columns), members.Split(','));
         }
 
         private static List<T> Read<T>(ExcelEntityRead read, string name)
@@ -121,7 +110,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
                 .Range("PropFormula", 1, 7, Row("Name", "Formula"), Row("H", "L+1"), Row(null, "x"))
                 .Range("Input", 1, 10, Row("ID", "Name"), Row("1", "L"), Row("2", "W"))
                 .Open();
-            var formula = WithCondition(Cfg("Formula", "EerFormula", "FormulaReader", "PropertyName",
+            var formula = Conditions(Cfg("Formula", "EerFormula", "FormulaReader", "PropertyName",
                 "*PropertyName:Name", "Condition", "Formula", "Remark"), 2, "Formula");
             formula.ColumnInfoList.Last().IsRemark = 1;
             formula.RangeFullInfo.DataDependRangeList = "Input";
@@ -169,9 +158,9 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
                 .Range("PBom", 1, 10, Row("Code", "Condition", null, null, null), Row("C1", "H", "1", "2"), Row(null, ">", "a", "b"))
                 .Open();
             var read = Reader(new Dictionary<string, object>(),
-                WithCondition(Cfg("Limitation", "EerCondition", "LimitationReader", "", "*No", "Condition", "Message"), 2, "Message"),
-                WithCondition(Cfg("XYTable", "EerCondition", "XYTableReader", "TNo", "*TNo", "Condition"), 2, null),
-                WithCondition(Cfg("PBom", "EerCondition", "ConfigurableReader", "Code", "*Code", "Condition"), 3, null));
+                Conditions(Cfg("Limitation", "EerCondition", "LimitationReader", "", "*No", "Condition", "Message"), 2, "Message"),
+                Conditions(Cfg("XYTable", "EerCondition", "XYTableReader", "TNo", "*TNo", "Condition"), 2, null),
+                Conditions(Cfg("PBom", "EerCondition", "ConfigurableReader", "Code", "*Code", "Condition"), 3, null));
 
             var limits = Read<LimitationEntity>(read, "Limitation");
             Assert.Equal(new[] { "L=>10,W=>10 -> Message=too big", "H=<0 -> Message=negative" }, limits.Select(l => Text(l.Condition.Single())));

@@ -165,8 +165,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
             book.Range("Formula", 1, 8, new[] { Row("Name", "Condition", null, "Formula") }.Concat(formula).ToArray());
             var formulaConfig = Cfg("Formula", "FormulaReader", "PropertyName", "*PropertyName:Name", "Condition", "Formula");
             formulaConfig.RangeFullInfo.DataDependRangeList = "Input";
-            formulaConfig.RangeCondition = new EpdRangeConditionDto { ColumnName = "Condition", Offset = 0, MaxPropCount = 2, PerPropExcelCol = 1, ResultColumnNameList = "Formula" };
-            ranges.Add(formulaConfig);
+            ranges.Add(Conditions(formulaConfig, 2, "Formula"));
             if (propFormula.Length > 0)
             {
                 book.Range("PropFormula", 1, 13, new[] { Row("Name", "Formula") }.Concat(propFormula).ToArray());
@@ -183,9 +182,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
 
         private static EpdRangeInfoDto Cfg(string name, string reader, string members, params string[] columns)
         {
-            var config = Config(name, "Fc", reader, columns);
-            config.ColumnInfoList.Where(c => members.Split(',').Contains(c.Name)).ToList().ForEach(c => c.IsCorrespondMember = 1);
-            return config;
+            return Members(Config(name, "Fc", reader, columns), members.Split(','));
         }
 
         /// <summary>

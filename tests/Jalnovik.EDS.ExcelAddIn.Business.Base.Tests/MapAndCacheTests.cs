@@ -25,12 +25,6 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
         {
         }
 
-        private static EpdRangeInfoDto Members(EpdRangeInfoDto config, params string[] names)
-        {
-            config.ColumnInfoList.Where(c => names.Contains(c.Name)).ToList().ForEach(c => c.IsCorrespondMember = 1);
-            return config;
-        }
-
         private static EntityMap Map(bool identityIsTable, string other, params EpdRangeInfoDto[] configs)
         {
             var editor = new Editor { RangeConfigInfo = configs.ToList(), CacheReadedData = new Dictionary<string, object>() };

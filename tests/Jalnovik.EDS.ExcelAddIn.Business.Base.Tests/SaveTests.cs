@@ -72,8 +72,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
         {
             var config = Config(name, "SvSheet", reader, columns);
             config.RangeFullInfo.BranchType = 0;
-            config.ColumnInfoList.Where(c => members.Split(',').Contains(c.Name)).ToList().ForEach(c => c.IsCorrespondMember = 1);
-            return config;
+            return Members(config, members.Split(','));
         }
 
         /// <summary>

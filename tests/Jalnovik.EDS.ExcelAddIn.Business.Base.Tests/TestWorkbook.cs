@@ -83,6 +83,24 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
             };
         }
 
+        /// <summary>
+        /// Marks the named columns as entity properties (IsCorrespondMember = 1).
+        /// </summary>
+        public static EpdRangeInfoDto Members(EpdRangeInfoDto config, params string[] columns)
+        {
+            config.ColumnInfoList.Where(c => columns.Contains(c.Name)).ToList().ForEach(c => c.IsCorrespondMember = 1);
+            return config;
+        }
+
+        /// <summary>
+        /// Gives the range a condition column "Condition", one cell per condition, and its result columns.
+        /// </summary>
+        public static EpdRangeInfoDto Conditions(EpdRangeInfoDto config, int propCount, string results = null)
+        {
+            config.RangeCondition = new EpdRangeConditionDto { ColumnName = "Condition", Offset = 0, MaxPropCount = propCount, PerPropExcelCol = 1, ResultColumnNameList = results };
+            return config;
+        }
+
         public static string[] Row(params string[] cells)
         {
             return cells;
