@@ -3,11 +3,13 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using ExcelHost;
 using Jalnovik.EDS.ExcelAddIn.AddIn;
 using Jalnovik.EDS.ExcelAddIn.Business.Base;
 using Jalnovik.EDS.ExcelAddIn.Commons;
 using Jalnovik.EDS.ExcelAddIn.Commons.Data;
+using Jalnovik.EDS.ExcelAddIn.Commons.ViewException;
 using Jalnovik.EDS.ExcelAddIn.Core.Const;
 using Jalnovik.EDS.ExcelAddIn.DataEntityBase;
 using Jalnovik.EGI.PlatformService.Contract.Dto;
@@ -40,20 +42,45 @@ namespace EdsExample
                 Console.Error.WriteLine("not a range configuration: " + rangesPath);
                 return 1;
             }
-            switch (mode)
+            try
             {
-                case "read":
-                    Read(ranges);
-                    return 0;
-                case "compile":
-                    Read(ranges);
-                    return Compile(args[0], ranges);
-                case "save":
-                    Save(args[0], ranges);
-                    return 0;
-                default:
-                    Console.Error.WriteLine("unknown mode: " + mode);
-                    return 2;
+                switch (mode)
+                {
+                    case "read":
+                        Read(ranges);
+                        return 0;
+                    case "compile":
+                        Read(ranges);
+                        return Compile(args[0], ranges);
+                    case "save":
+                        Save(args[0], ranges);
+                        return 0;
+                    default:
+                        Console.Error.WriteLine("unknown mode: " + mode);
+                        return 2;
+                }
+            }
+            catch (InputErrorsException e)
+            {
+                PrintErrors(e.Errors);
+                return 1;
+            }
+            catch (Exception e)
+            {
+                // the readers are called by reflection: their own message is the inner exception's
+                Console.WriteLine((e is TargetInvocationException ? e.InnerException : e).Message);
+                return 1;
+            }
+        }
+
+        /// <summary>
+        /// Prints each error the library reports with its range and rows, the way the add-in marks the cells.
+        /// </summary>
+        private static void PrintErrors(List<ErrorInformation> errors)
+        {
+            foreach (var error in errors)
+            {
+                Console.WriteLine("error in {0} rows {1}-{2}: {3} ({4})", error.RangeName, error.Range.Start.Row, error.Range.End.Row, error.Message, Convert.ToString(error.CodeLine).Trim());
             }
         }
 
@@ -95,10 +122,7 @@ namespace EdsExample
             List<ErrorInformation> errors;
             byte[] dll;
             Console.WriteLine(CompileRun.Compile(ranges, out errors, out dll));
-            foreach (var error in errors)
-            {
-                Console.WriteLine("error in {0} rows {1}-{2}: {3} ({4})", error.RangeName, error.Range.Start.Row, error.Range.End.Row, error.Message, error.CodeLine.Trim());
-            }
+            PrintErrors(errors);
             Console.WriteLine(dll == null ? "compile failed" : "DLL: " + dll.Length + " bytes");
             return dll == null ? 1 : 0;
         }

@@ -22,7 +22,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
         private static List<EpdRangeInfoDto> Parameters(TestWorkbook book, params EpdRangeInfoDto[] more)
         {
             book.Range("Input", 1, 1, Row("ID", "Name", "Values", "Type", "Default"), Row("1", "L", "[100,5000]", "Number", "1000"),
-                    Row("2", "H", "100,200,300", "Number", "200"), Row("10001", "Qty", null, null, "1"))
+                    Row("2", "H", "100,200,300", "Number", "200"), Row("10001", "Qty", null, null, "1"), Row("3", null, null, "Number", "5"))
                 .Range("Internal", 1, 7, Row("ID", "Name", "Type"), Row("20001", "Area", "Number"), Row("20002", "Ratio", "Number"))
                 .Open();
             return new[]
@@ -47,6 +47,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
                 Assert.Contains("Function IsHInRange(ByVal val As Double?) As Boolean", vb);
                 Assert.Contains("Overrides Sub Initialize()\nL = 1000\nH = 200\nQty = 1\nEnd Sub", vb.Replace("\r", ""));
                 Assert.Contains("ParamOrders(\"Qty\")=10001", vb);
+                Assert.DoesNotContain("(\"\")", vb); // the row without a name is left out
                 Assert.Contains("Bom.InternalParamList.Add(\"Area\", _ValueToString(Function() Area))", vb);
                 var notInRange = new List<string>();
                 item.ParameterNotInRange += (name, value) => notInRange.Add(name + "=" + value);

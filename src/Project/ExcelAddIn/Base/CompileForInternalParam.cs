@@ -34,7 +34,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
             }
 
             List<string> needGetParaName = InternalParameters.Select(o => o.PropertyName).Distinct().ToList();
-            needGetParaName = needGetParaName.Where(p => !FileData.Instance.ParameterDic.ContainsKey(p)).ToList();
+            needGetParaName = needGetParaName.Where(p => !string.IsNullOrWhiteSpace(p) && !FileData.Instance.ParameterDic.ContainsKey(p)).ToList();
             if (needGetParaName.Any())
             {
                 var parameters = DBServiceClient.Instance.EGIPlatformService.GetParameterList(FileData.Instance.CurrentEquipmentType.ToString(), needGetParaName);
