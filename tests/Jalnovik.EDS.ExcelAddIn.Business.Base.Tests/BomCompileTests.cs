@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Jalnovik.EDS.ExcelAddIn.Business.RunItemBase;
 using Jalnovik.EDS.ExcelAddIn.Commons;
+using Jalnovik.EDS.ExcelAddIn.Commons.Config;
 using Jalnovik.EDS.ExcelAddIn.Commons.Data;
 using Jalnovik.EDS.ExcelAddIn.Commons.ViewException;
 using Jalnovik.EGI.PlatformService.Contract.Dto;
@@ -184,6 +185,40 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
             var e = Assert.Throws<InputErrorsException>(() => Compile(out errors, Bom(Config("Drawing", "BomTwice", "ConfigurableReader", "*No", "DrawingNo"), "DrawingNo", 1, 4, 3)));
 
             Assert.Equal("D1 重复", e.Errors.Single().Message);
+        }
+
+        [Fact]
+        public void ForcedElse_OfATableOfOverAHundredRows_IsKeptInItsLastSplitFunction()
+        {
+            var cls = new VBClass();
+            var h = new VBVariable("H", new NullableNumberDataType());
+            h.GenAssignFlagProperty(cls);
+            var list = new ComplieConditionResultList
+            {
+                ResultDealer = new TableEntityCompileResult("QT"),
+                FunctionNamePrefix = "T",
+                ClassObject = cls,
+                VariableList = new List<VBVariable> { h },
+                DataList = Enumerable.Range(0, 102).Select(i => new ConditionResult
+                {
+                    RowIndex = i,
+                    Conditions = { new CustomKeyValuePair { Key = "H", Value = i.ToString() } },
+                    Results = { new CustomKeyValuePair { Key = "QT", Value = (i + 5).ToString() } }
+                }).ToList()
+            };
+            SystemOption.ForceSelectOneResult = true;
+            try
+            {
+                list.Compile();
+            }
+            finally
+            {
+                SystemOption.ForceSelectOneResult = false;
+            }
+
+            var vb = string.Join("\n", cls.GenCode().Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0));
+            Assert.Contains("If ((Equal(H,101))) Then\nSetBomItemValue(BomItem, BomItem.Qty, Function() 106, \"BomItem.Qty\")\nReturn CRunItemBase.ONE_ROW_SELECTED\n"
+                + "Else\nSetBomItemValue(BomItem, BomItem.Qty, Function() 5, \"BomItem.Qty\")\nEnd If", vb);
         }
 
         [Fact]

@@ -122,6 +122,32 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
         }
 
         /// <summary>
+        /// A table whose first row is ELSE opens its If with it; one whose rows are all half ELSE has no If; no formula list compiles to nothing.
+        /// </summary>
+        [Fact]
+        public void ElseFirstAndUncomputableTables_Compile()
+        {
+            var vb = Compile(Row("Area", "L", null, null), Row(null, "ELSE", null, "L*W"), Row("Len", "L", "W", null), Row(null, "ELSE", "[0,5)", "W"));
+
+            Assert.Contains("Function AssignArea_#() As Boolean\nIf (((IsLInRange(L)))) Then\nSetValue(Me.__Area, Me.__Areaisset,Function() L*W,\"Area\")", vb);
+            Assert.Contains("Function AssignLen_#() As Boolean\nOnParameterChangedHandler(\"Len\", \"_\")\nReturn False\nEnd Function", vb);
+            Assert.Equal(6.0, Run(null)["Area"]);
+            Assert.True(new CompileForFormula(null, new EpdRangeInfoDto(), null).Compile(new VBClass()));
+        }
+
+        /// <summary>
+        /// A 3-D table of over a hundred rows is split into functions of a hundred; a row that matches ends the search.
+        /// </summary>
+        [Fact]
+        public void ThreeDTableOfOverAHundredRows_StopsAtTheRowThatMatches()
+        {
+            Compile(new[] { Row("Depth", "Floors", null, null) }.Concat(Enumerable.Range(0, 101).Select(i => Row(null, "[" + i + "," + (i + 1) + ")", null, (i + 1).ToString())))
+                .Concat(new[] { Row(null, "ELSE", null, "0") }).ToArray());
+
+            Assert.Equal("1;2;101", Run("L=2,W=3,Floors=0.5;1.5;100.5")["Depth"]);
+        }
+
+        /// <summary>
         /// NA sets Nothing, "_" leaves the parameter unset, a 3-D row computes element by element.
         /// </summary>
         [Fact]

@@ -33,7 +33,10 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                 {
                     allvar.AddRange(InternalParamList);
                 }
-                allvar.AddRange(this.SystemVariable);
+                if (this.SystemVariable != null)
+                {
+                    allvar.AddRange(this.SystemVariable);
+                }
                 return allvar;
             }
         }
@@ -42,9 +45,12 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
 
         public static CompileContext Instance()
         {
-            if (_context == null)
+            lock (_contextData)
             {
-                _context = new CompileContext();
+                if (_context == null)
+                {
+                    _context = new CompileContext();
+                }
             }
 
             return _context;
@@ -125,7 +131,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
 
         public List<EpdColumnConfigDto> GetRangeColumnConfig(string rangeName)
         {
-            return RangeList.Where(pppppp => pppppp.RangeFullInfo.Name == rangeName).FirstOrDefault().ColumnInfoList;
+            return RangeList.Where(pppppp => pppppp.RangeFullInfo.Name == rangeName).FirstOrDefault()?.ColumnInfoList;
         }
 
         public string GetConditionColumnName(string rangeName)

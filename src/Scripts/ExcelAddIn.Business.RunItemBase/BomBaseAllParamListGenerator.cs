@@ -32,7 +32,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
             if (InputVariables != null)
             {
                 OutputParamListGenerator inputWri = new OutputParamListGenerator(null, bom.InputParaList, bom.ParamFlags);
-                List<VBVariable> removeSysLists = InputVariables.Where(p => SystemVariables.Where(k => k.Name.ToUpper() == p.Name.ToUpper()).Count() == 0).ToList();
+                List<VBVariable> removeSysLists = InputVariables.Where(p => SystemVariables == null || SystemVariables.Where(k => k.Name.ToUpper() == p.Name.ToUpper()).Count() == 0).ToList();
                 inputWri.UsingVariableList = removeSysLists;
                 inputWri.AddFunctionStatement(ownerFun, false);
 

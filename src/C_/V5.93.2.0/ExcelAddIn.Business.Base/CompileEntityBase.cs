@@ -74,7 +74,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
             List<CompileAttribute> arrs1 = Data.Results.Where(o => o.Key != null).Select(this.CompileInfoExpression).Where(o => o != null).OrderBy(o => o.MemberUsage).ToList();
             foreach (CompileAttribute compileInfo in arrs1)
             {
-                CustomKeyValuePair obj = Data.Results.FirstOrDefault(o => o.Key.ToUpper() == compileInfo.ColumnName.ToUpper());
+                CustomKeyValuePair obj = Data.Results.FirstOrDefault(o => o.Key != null && o.Key.ToUpper() == compileInfo.ColumnName.ToUpper());
                 if (obj != null)
                 {
                     BomAssignmentHelper.GenStatementForOnePropHelper(stmts, VBBomVariable, obj.Value, compileInfo);

@@ -80,6 +80,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
             VBIf @if = null;
 
             VBFor forStmt = VBFor.GetFor_i_0();
+            bool paramStmtsGenerated = false;
             if (IsFormula3D)
             {
                 if (DataList.Count > 0 && DataList[0].Conditions.Count > 0)
@@ -112,8 +113,9 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                 if (!(DataList.Count > 0 && DataList[0].Conditions.Count == 1
                     && DataList[0].Conditions[0].Key != null && DataList[0].Conditions[0].Key.ToLower() == "#expression"))
                 {
-                    if (_firstConditonInFunction)
+                    if (_firstConditonInFunction && !paramStmtsGenerated)
                     {
+                        paramStmtsGenerated = true;
                         List<VBVariable> usingVariableList = new List<VBVariable>();
                         foreach (CustomKeyValuePair p in item.Conditions.Where(o=>o.Key!=null))
                         {
@@ -154,13 +156,21 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                         break;
                     case AnalyzableCase.ComputeElse:
                         stmts = GenAllNormalCode(item, forStmt);
-                        @if.AddElseIf(stmts as VBElseIf);
+                        if (_firstConditonInFunction)
+                        {
+                            @if = stmts as VBIf;
+                            _firstConditonInFunction = false;
+                        }
+                        else
+                        {
+                            @if.AddElseIf(stmts as VBElseIf);
+                        }
                         break;
                 }
             }
 
             //当前的结果如果没有选出来，那么如果配置了ForceSelectOneResult，那么强制用Else的配置字符
-            if (SystemOption.ForceSelectOneResult && @if.Else == null && DataList != null && 
+            if (SystemOption.ForceSelectOneResult && @if != null && @if.Else == null && DataList != null && 
                 DataList.Count > 0 && ResultDealer is TableEntityCompileResult)
             {
                 //首先第一行内没有NA,
@@ -236,6 +246,10 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                             if (IsFormula3D)
                             {
                                 tmpIf.Statements.Add(new VBReturnStatement(ret.Name));
+                                if (c == 0)
+                                {
+                                    elseifList[i].Statements.Add(new VBReturnStatement(ret.Name));
+                                }
                             }
                         }
                         else
@@ -246,6 +260,10 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                                 elseifList[i].Statements.Add(new VBReturnStatement(ret.Name));
                             }
                         }
+                    }
+                    if (c + countInOneFunction >= @if.ElseIfList.Count)
+                    {
+                        tmpIf.Else = @if.Else;
                     }
                     funSub.AddStatement(tmpIf);
                     funSub.AddStatement(new VBStatementConst("ret = False"));
@@ -272,7 +290,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                     trueStmts.Add(finalIf);
                 }
             }
-            else
+            else if (@if != null)
             {
                 @if.Annotation = IfStmtsAnnotation;
                 if (IsFormula3D)

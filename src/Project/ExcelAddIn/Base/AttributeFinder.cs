@@ -205,7 +205,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
         {
             CompileContext context = CompileContext.Instance();
             string conditionColumnName = context.GetConditionColumnName(rangeName);
-            return context.GetRangeColumnConfig(rangeName).Where(ppppp => ppppp.Name == conditionColumnName).FirstOrDefault();
+            return context.GetRangeColumnConfig(rangeName)?.Where(ppppp => ppppp.Name == conditionColumnName).FirstOrDefault();
         }
 
         /// <summary>

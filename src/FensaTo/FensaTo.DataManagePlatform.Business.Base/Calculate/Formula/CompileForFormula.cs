@@ -71,7 +71,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
 
     private List<FormulaEntity> DealFormulas(List<FormulaEntity> formulas)
     {
-      List<FormulaEntity> formulaEntityList = (List<FormulaEntity>) null;
+      List<FormulaEntity> formulaEntityList = new List<FormulaEntity>();
       if (formulas == null)
         return formulaEntityList;
       List<FormulaEntity> collection = new List<FormulaEntity>();

@@ -134,7 +134,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                 }
                 rightOper = newOper;
             }
-            if (VariableResult.IsGenAssignFlag)
+            if (VariableResult.IsGenAssignFlag && CheckReferenceParamList != null)
             {
                 CheckReferenceParamList.Add(VariableResult);
             }
