@@ -136,6 +136,10 @@ namespace EdsExample
             while (!File.Exists(Path.Combine(dir.FullName, "stubs", "vbnc")))
             {
                 dir = dir.Parent;
+                if (dir == null)
+                {
+                    throw new FileNotFoundException("no stubs/vbnc (the VB compiler) above " + AppDomain.CurrentDomain.BaseDirectory);
+                }
             }
             Environment.SetEnvironmentVariable("PATH", Path.Combine(dir.FullName, "stubs") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
             // parameters without a Type column come from the platform: the stand-in's definitions for the workbook's name

@@ -623,7 +623,10 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.RunItemBase
             if (type == typeof(bool?))
             {
                 bool value;
-                TryToBool(text, out value);
+                if (!TryToBool(text, out value))
+                {
+                    throw new FormatException(text + " is not a Yes/No value.");
+                }
                 return value;
             }
             if (type == typeof(EpdList))

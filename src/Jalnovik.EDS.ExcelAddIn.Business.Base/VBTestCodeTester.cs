@@ -145,7 +145,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                         {
                             var errorMsg = string.Format(LanguageHelper.GetString("FormulaContainIllogalString"), exp, c);
                             errorExpressions.Add(new FormulaValueStatement(statement.RowIndex, statement.ColumnIndex, statement.Content, errorMsg));
-                            break;
+                            return;
                         }
 
                         if (c == pairBrackets.Key)
@@ -551,6 +551,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
             cp.CompilerOptions = "/optimize";
             //开始正式编译并返回编译结果
             var cr = objProvider.CompileAssemblyFromSource(cp, new string[] { script });
+            objProvider.Dispose();
             return cr;
         }
     }

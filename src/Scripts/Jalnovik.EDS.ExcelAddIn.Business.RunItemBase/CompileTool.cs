@@ -103,7 +103,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
             if (error.Line > 1)
             {
                 text = arrCodes[error.Line - 1];
-                for (int i = error.Line - 1; i > 0; i--)
+                for (int i = error.Line - 1; i >= 0; i--)
                 {
                     if (regexAnnotationStart.IsMatch(arrCodes[i]))
                     {
@@ -127,9 +127,17 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
             data = null;
             string path = Guid.NewGuid().ToString();
             string partdllPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path, "temppart.dll");
-            if (this.Complier(script, out ErrorInformations, path))
+            try
             {
-                data = File.ReadAllBytes(partdllPath);
+                if (this.Complier(script, out ErrorInformations, path))
+                {
+                    data = File.ReadAllBytes(partdllPath);
+                    return true;
+                }
+                return false;
+            }
+            finally
+            {
                 try
                 {
                     if (Directory.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path)))
@@ -141,9 +149,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                 {
 
                 }
-                return true;
             }
-            return false;
         }
     }
 }
