@@ -160,6 +160,10 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
             TableEntityFunction.AddStatement(loop);
             loop.LoopFactor = loopIndexer;
             var arrayV   = FindVariable(Loop3D) as VBArrayVariable;
+            if (arrayV == null)
+            {
+                throw new Exception(string.Format(Velririx.EDS.ExcelAddIn.LanguagePackage.LanguageHelper.GetString("TableEntityCompile_LoopVarNotArray"), Loop3D, ExcelRangeName));
+            }
             arrayV.IndexerName = loopIndexer.Name;
             loop.LoopEndValue = VBCodeGenMisc.BinaryExp(arrayV.Length, "-", "1");
             VBIf ifNotNa = new VBIf();

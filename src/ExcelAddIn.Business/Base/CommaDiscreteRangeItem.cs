@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Jalnovik.EDS.ExcelAddIn.Core.Utils;
+using Velririx.EDS.ExcelAddIn.LanguagePackage;
 
 namespace Jalnovik.EDS.ExcelAddIn.Business.Base
 {
@@ -33,9 +34,13 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
             ////获取步长
             int index = temp.LastIndexOf('/');
 
-            if (temp.Length > index + 1)
+            if (index >= 0 && temp.Length > index + 1)
             {
                 Step = temp.Substring(index + 1).Trim();
+            }
+            else
+            {
+                throw new System.Exception(string.Format(LanguageHelper.GetString("ParseExpression_IntervalStringFormatError"), temp, "the step after '/' is missing"));
             }
 
             if (Left.Trim() == "$")

@@ -39,7 +39,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
             var resList = _resList.Where(o => o.Key == TokenType.Identifier).ToList();
 
             //如果后一位是'.'或'(',则是函数
-            foreach (var index in resList.Select(o => _resList.IndexOf(o)).ToList())
+            foreach (var index in Enumerable.Range(0, _resList.Count).Where(i => _resList[i].Key == TokenType.Identifier).ToList())
             {
                 if (index != (_resList.Count - 1) && (_resList[index + 1].Key == TokenType.Lp || _resList[index + 1].Key == TokenType.Dot))
                 {

@@ -82,7 +82,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                 }
                 catch (System.Exception)
                 {
-                    throw new Exception(string.Format(LanguageHelper.GetString("CanNotAccessEntityObjectAttributesPleaseCheckConfigurationDefinitionOrEntityClassInformationIsError"),this.DataSourceProperty.Name,entObj.ToString()));
+                    throw new Exception(string.Format(LanguageHelper.GetString("CanNotAccessEntityObjectAttributesPleaseCheckConfigurationDefinitionOrEntityClassInformationIsError"),this.ColumnName,entObj.ToString()));
                 }
             }
             else

@@ -135,6 +135,8 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
       propertyName = propertyName.TrimStart(new char[] { '#' });
       string[] nameStrs = propertyName.Split(new char[] { ',' });
       strArray = Enumerable.ToArray<string>(Enumerable.Where<string>(strArray, o => o != ","));
+      if (strArray.Length == 1)
+        strArray = new string[] { strArray[0], propertyName };
       if (strArray.Length > 1 && !strArray[1].Contains<char>('<'))
       {
         string[] resultNameStrs = strArray[1].Split(new char[] { ',' });
