@@ -54,6 +54,11 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
             Assert.Equal(new[] { "T1:P1", "T2:P2" }, pairs.Select(p => p.Key.Data["ID"] + ":" + p.Value.Data["ID"]));
             Assert.Equal(new[] { "ABC01", "ABC02", "DEF" },
                 new TableCombinePartNumber { PartNoPropName = "Code" }.CollectTableCombinePartNumber(pairs));
+
+            // A part without a code: its PN results alone, and the other pairs still count.
+            ((ConfigableEntity)pairs[0].Value).Code = null;
+            Assert.Equal(new[] { "01", "02", "DEF" },
+                new TableCombinePartNumber { PartNoPropName = "Code" }.CollectTableCombinePartNumber(pairs));
         }
 
         [Fact]

@@ -226,11 +226,17 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
             hidden.RangeFullInfo.FindName = "Input";
             hidden.RangeFullInfo.IsHide = 1;
             configs.Insert(0, hidden);
-            var save = new InputParameterSave(Editor(configs.ToArray()), null, new KeyValuePair<int, List<string>>(1, new List<string>()));
+            var editor = Editor(configs.ToArray());
+            var save = new InputParameterSave(editor, null, new KeyValuePair<int, List<string>>(1, new List<string>()));
 
             Assert.True(save.SaveData());
             Assert.Equal(new[] { "L 1,2 1 1", "W  1 2", "Area  0 20001", "B  2 3" },
                 save.DataParameterList.Select(p => $"{p.Name} {p.ValueRange} {p.UsageType} {p.OrderId}"));
+
+            // The caller's own list receives them.
+            var given = new List<RefParameter>();
+            new InputParameterSave(editor, given, new KeyValuePair<int, List<string>>(1, new List<string>())).SaveData();
+            Assert.Equal(new[] { "L", "W", "Area", "B" }, given.Select(p => p.Name));
         }
 
         private class Bom
@@ -260,7 +266,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
             part.ColumnInfoList[3].SavePropId = -1;
             part.ColumnInfoList[4].OwnerRange = 5;
             part.ColumnInfoList[4].SavePropId = 901;
-            var title = Cfg("TitleRange", "TitleIdReader", "", "Head");
+            var title = Cfg("TitleRange", "TitleIdReader", "", "Head", "Remark"); // Remark has no save property
             title.RangeFullInfo.FindName = "Title";
             title.ColumnInfoList[0].SavePropId = 901;
             var editor = new SampleEditor(new List<EpdRangeInfoDto> { part, title, Cfg("Formula", "FormulaReader", "") }, new Dictionary<string, object>());
@@ -319,6 +325,11 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
             refs.Collect();
             Assert.Empty(refs.RefDrawingNo);
             Assert.Equal(2, refs.RefPartNo.Count);
+
+            // A part range whose table range is not configured: no part numbers.
+            var noTable = Editor(configs.Where(c => c.RangeFullInfo.FindName != "PBom").ToArray()).References;
+            noTable.Collect();
+            Assert.Empty(noTable.RefPartNo);
         }
     }
 }

@@ -82,7 +82,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                                     continue;
 
                                 //去掉连接处的_
-                                strArr = strTablePn.TrimEnd('_') + s.TrimStart('_');
+                                strArr = (strTablePn ?? string.Empty).TrimEnd('_') + s.TrimStart('_');
                                 strArr = strArr.Trim();
                                 if (!string.IsNullOrWhiteSpace(strArr))
                                 {

@@ -49,7 +49,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
         public const string B = "CP1-BX";
         public const string SABC = "CP1-P-A+BX+CY";
         public const string SAB = "CP1-P-A+BX";
-        public const string SB = "CP1-BX";
+        public const string SB = "CP1-P-BX";
 
         public const string ACCOST = "CP2-AC";
         public const string BCCOST = "CP2-BC";
@@ -85,7 +85,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                             dbProperty.ExcelChineseName = columnInfoDto.ExcelChsDesc;
                             columnList.Add(dbProperty);
                         }
-                        if ("Title".Equals(rangeInfoDto.RangeFullInfo.FindName))
+                        if ("Title".Equals(rangeInfoDto.RangeFullInfo.FindName) && columnInfoDto.SavePropId != null)
                         {
                             var dbProperty = new DBPropertyInfo();
                             dbProperty.ID = columnInfoDto.SavePropId.Value;

@@ -177,9 +177,17 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
             TableCombinePartNumber tableOper = new TableCombinePartNumber();
             tableOper.PartNoPropName = partPropName;
             var readedTableData = FindReadedDataForFixRange(fileType, tableRange, out tableRangeConfig);
+            if (tableRangeConfig == null)
+            {
+                return new List<KeyValuePair<EntityBase, EntityBase>>();
+            }
             mapEntity.IdentityRange = tableRangeConfig.RangeFullInfo.Name;
 
             var readedPartData = FindReadedDataForFixRange(fileType, partRange, out tableRangeConfig);
+            if (tableRangeConfig == null)
+            {
+                return new List<KeyValuePair<EntityBase, EntityBase>>();
+            }
             mapEntity.OtherRange = tableRangeConfig.RangeFullInfo.Name;
 
             mapEntity.IdentityIsTable = true;
@@ -259,9 +267,9 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
         {
             foreach (RefParameter item in paramList)
             {
-                if (!RefParas.Exists(p => p.Name == item.Name))
+                if (item != null)
                 {
-                    if (item != null)
+                    if (!RefParas.Exists(p => p.Name == item.Name))
                         RefParas.Add(item);
                 }
             }

@@ -15,7 +15,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
 
         public InputParameterSave(EditorInterface data, List<RefParameter> resultParam, KeyValuePair<int, List<string>> curFileTypeRange)
         {
-            resultParam = new List<RefParameter>();
+            resultParam = resultParam ?? new List<RefParameter>();
             DataSaver = data;
             DataParameterList = resultParam;
             CurFileTypeRange = curFileTypeRange;
