@@ -179,14 +179,35 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
                 .Range("Owner", 1, 1, Row("No"), Row("1"), Row(""), Row("2"), Row(""))
                 .Range("Detail", 1, 2, Row("Val"), Row("a"), Row("b"), Row("c"), Row("d"))
                 .Range("Sub", 1, 3, Row("Key"), Row("x"), Row("y"), Row("z"), Row(""))
+                .Range("Owner2", 5, 4, Row("No"), Row("3"), Row(""), Row("4"), Row(""))
+                .Range("Both", 1, 5, Row("Val"), Row("a"), Row("b"), Row("c"), Row("d"), Row("e"), Row("f"), Row("g"), Row("h"))
+                .Range("Mid", 1, 6, Row("Key"), Row("p"), Row(""), Row("q"), Row(""), Row("r"), Row("s"), Row("t"), Row(""))
+                .Range("Leaf", 1, 7, Row("Val"), Row("a"), Row("b"), Row("c"), Row("d"), Row("e"), Row("f"), Row("g"), Row("h"))
+                .Range("Low", 5, 8, Row("Val"), Row("a"), Row("b"), Row("c"), Row("d"))
                 .Open();
             var detail = Cfg("Detail", "EerDepend", "TitleIdReader", "", "Val");
             var sub = Cfg("Sub", "EerDepend", "TitleIdReader", "", "*Key");
-            detail.RangeFullInfo.IDDependRange = sub.RangeFullInfo.IDDependRange = "Owner";
-            var read = Reader(new Dictionary<string, object>(), detail, sub, Cfg("Owner", "EerDepend", "ChangeRecordReader", "", "*No"));
+            var both = Cfg("Both", "EerDepend", "TitleIdReader", "", "Val");
+            var mid = Cfg("Mid", "EerDepend", "TitleIdReader", "", "*Key");
+            var leaf = Cfg("Leaf", "EerDepend", "TitleIdReader", "", "Val");
+            var low = Cfg("Low", "EerDepend", "TitleIdReader", "", "Val");
+            detail.RangeFullInfo.IDDependRange = sub.RangeFullInfo.IDDependRange = low.RangeFullInfo.IDDependRange = "Owner";
+            both.RangeFullInfo.IDDependRange = mid.RangeFullInfo.IDDependRange = "Owner,Owner2";
+            leaf.RangeFullInfo.IDDependRange = "Mid";
+            var read = Reader(new Dictionary<string, object>(), detail, sub, both, mid, leaf,
+                Cfg("Owner", "EerDepend", "ChangeRecordReader", "", "*No"), Cfg("Owner2", "EerDepend", "ChangeRecordReader", "", "*No"));
+            Func<string, IEnumerable<string>> rows = name => Read<TitleCAEntity>(read, name).Select(e => $"{e.Data.Values.First()}:{e.RowRange.X}-{e.RowRange.Y}");
 
-            Assert.Equal(new[] { "a:2-3", "c:4-5" }, Read<TitleCAEntity>(read, "Detail").Select(e => $"{e.Data["Val"]}:{e.RowRange.X}-{e.RowRange.Y}"));
-            Assert.Equal(new[] { "x:2-2", "y:3-3", "z:4-5" }, Read<TitleCAEntity>(read, "Sub").Select(e => $"{e.Data["Key"]}:{e.RowRange.X}-{e.RowRange.Y}"));
+            Assert.Equal(new[] { "a:2-3", "c:4-5" }, rows("Detail"));
+            Assert.Equal(new[] { "x:2-2", "y:3-3", "z:4-5" }, rows("Sub"));
+            // several owners: the rows of each, also where the owners are read for a range depending on this one
+            Assert.Equal(new[] { "a:2-3", "c:4-5", "e:6-7", "g:8-9" }, rows("Both"));
+            Assert.Equal(new[] { "a:2-3", "c:4-5", "e:6-6", "f:7-7", "g:8-9" }, rows("Leaf"));
+            // finding the sheet rows leaves the owner rows as they were
+            var lowReader = new TitleIdReader(low);
+            lowReader.SetDependData(new Dictionary<string, object> { { "Owner", new List<Point> { new Point(6, 7), new Point(8, 9) } } });
+            lowReader.FindEntitySheetRowRange();
+            Assert.Equal(new[] { new Point(6, 7), new Point(8, 9) }, lowReader.FindEntitySheetRowRange());
         }
 
         [Fact]

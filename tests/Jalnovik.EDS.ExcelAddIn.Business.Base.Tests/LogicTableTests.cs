@@ -117,6 +117,39 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
         }
 
         [Fact]
+        public void XYTableRangeReadsUnevenTables()
+        {
+            new TestWorkbook("LtXY2")
+                .Range("XYTable", 1, 1,
+                    Row("TNo", "Condition", null, null, null, null, null),
+                    Row("T3", "Speed", null, "1", null, "2"),
+                    Row(null, "R:1", null, "A", null, "B"),
+                    Row(null, "Load", null, "10", null, "20"),
+                    Row(null, "R:1", null, "C", null, "D"),
+                    Row(),
+                    Row("T4", "Speed", null, "1", null, "2"),
+                    Row(null, "Load", null, "10", null, "20"),
+                    Row(),
+                    Row("T5", "Load", null, "10", null, "20"),
+                    Row(null, "Speed", null, "X", null, "Y"),
+                    Row(null, "1", null, "A", null, "B"),
+                    Row())
+                .Name("YLogic1", 2, 2, 5, 6).Name("SingleColumnConditionValue1a", 2, 2, 2, 6).Name("SingleColumnConditionValue1b", 4, 2, 2, 6)
+                .Name("YLogic2", 7, 2, 3, 6).Name("SingleColumnConditionValue2", 7, 2, 2, 6)
+                .Name("CrossLogic3", 10, 2, 4, 6).Name("SingleColumnConditionValue3", 10, 2, 3, 6)
+                .Open();
+
+            var rows = Read<XYTableEntity>(Cfg("LtXY2", "XYTable", "XYTableReader", 3, null, "*TNo", "Condition"));
+
+            // each condition area of a vertical table is measured by its own cells
+            Assert.Equal("Speed=1 -> R:1=A | Speed=2 -> R:1=B | Load=10 -> R:1=C | Load=20 -> R:1=D", Text(rows[0].Condition));
+            // a vertical table without result rows gives its conditions
+            Assert.Equal("Speed=1,Load=10 ->  | Speed=2,Load=20 -> ", Text(rows[1].Condition));
+            // a cross table without a result title is left without conditions
+            Assert.Null(rows[2].Condition);
+        }
+
+        [Fact]
         public void ConfigurableRangeReadsRoutingAndFilterTables()
         {
             new TestWorkbook("LtR")
@@ -165,6 +198,9 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
             Assert.Equal("Floor=1,Door=2,Type=A -> PN=PN01,QT=1,PN=PN02,QT=2", Text(rows));
             Assert.Equal(LogicType.PBomRange, reader.CurrentLogicTableType);
             Assert.Equal(new[] { 2, 4 }, reader.YTableResultRows);
+            // without a part-number column there are no rows to gather
+            reader = new LogicTableReader("", null, null, null) { CurrentLogicTableType = LogicType.PBomRange, PBomPNKeyColumn = "PN" };
+            Assert.Null(reader.GetTableConditions(1, 1, 5, 4, 2, ExcelSheetShadow.Instance("LtP").GetRange("PBom")));
         }
     }
 }

@@ -99,7 +99,10 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.LogicTable.Reader
             }
 
             //填充ValidRowIndex
-            column = ResultRangeList[PNKeyColumn];
+            if (!ResultRangeList.TryGetValue(PNKeyColumn, out column))
+            {
+                return;
+            }
             row = TableLeftTopCornerRow;
             for (int j = 0; j < MaxRowCount; j++, row++)
             {

@@ -60,7 +60,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
             foreach (string depend in dependRangList)
             {
                 object item = null;
-                if (depend == rangeInfo.RangeFullInfo.IDDependRange)
+                if ((rangeInfo.RangeFullInfo.IDDependRange ?? "").Split(',').Contains(depend))
                 {
                     Invoke(reader, "SetDependData", new object[] { GetDependMarkItemsAll(depend, reader) });
                     item = Invoke(reader, "FindEntitySheetRowRange", new object[] { });
@@ -102,7 +102,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                 CommonHelper.SetDependData(tmpreader, dependDataList);
 
                 List<System.Drawing.Point> entitylist = CommonHelper.FindEntitySheetRowRange(tmpreader);
-                return new Dictionary<string, object>() { { row, entitylist } };
+                dict[row] = entitylist;
             }
             return dict;
         }

@@ -104,15 +104,19 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
             var depRange = Config.RangeFullInfo.IDDependRange;
             if (string.IsNullOrWhiteSpace(depRange)) return;
            
-            dicDepend.TryGetValue(depRange, out object results);
-            if (results != null)
+            var ownerRowRange = new List<Point>();
+            foreach (var name in depRange.Split(',').Select(p => p.Trim()))
             {
-                this.OwnerEntityRowRange = new List<Point>();
-                if (results is List<Point>)
+                dicDepend.TryGetValue(name, out object results);
+                if (results != null)
                 {
-                    foreach (var pt in (List<Point>)results)
+                    this.OwnerEntityRowRange = ownerRowRange;
+                    if (results is List<Point>)
                     {
-                        this.OwnerEntityRowRange.Add(SheetToRange(pt));
+                        foreach (var pt in (List<Point>)results)
+                        {
+                            this.OwnerEntityRowRange.Add(SheetToRange(pt));
+                        }
                     }
                 }
             }
@@ -258,7 +262,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                 hr = FindIDColumnIndex(this.TempCache);
             }
 
-            List<Point> list = FindAllEntityRowRange(hr);
+            List<Point> list = new List<Point>(FindAllEntityRowRange(hr));
 
             for (var i = 0; i < list.Count; ++i)
             {

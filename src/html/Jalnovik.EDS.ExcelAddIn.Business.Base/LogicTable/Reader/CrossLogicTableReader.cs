@@ -196,6 +196,11 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.LogicTable.Reader
                 columnIndex += ColumnGap;
             }
 
+            if (rowIndex > rect.Bottom - 2 || columnIndex > rect.Right - 1)
+            {
+                return false;
+            }
+
             foreach (var r in tempVRows)
             {
                 string v = TempCache.GetCellDataBySheetPos(r, this.VertTitleColumnIndex - ColumnGap);

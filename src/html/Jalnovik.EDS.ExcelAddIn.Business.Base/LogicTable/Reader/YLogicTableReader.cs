@@ -48,9 +48,9 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.LogicTable.Reader
             {
                 width = o.Value.Width;
                 height = o.Value.Height - 1;
-                for (int i = tableColumnIndex; i < width + tableColumnIndex; i++)
+                for (int i = o.Value.Left; i < width + o.Value.Left; i++)
                 {
-                    string tmp = TempCache.GetCellDataBySheetPos(tableRowIndex + o.Value.Height - 1, i);
+                    string tmp = TempCache.GetCellDataBySheetPos(o.Value.Top + o.Value.Height - 1, i);
                     if (!string.IsNullOrEmpty(tmp))
                     {
                         height = height + 1;
@@ -127,13 +127,14 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.LogicTable.Reader
             //获取y条件对应的行
             var groups = this.ValueList.GroupBy(o => o.Value);
             int count = 1;
+            var smallCount = System.Math.Max(this.SmallCount, 1);//没有结果行时整张表为一组
             for (int i = 0; i < this.ValidColumnIndex.Count; i++)
             {
                 #region 读取数据
 
                 var result = new ConditionResult();
-                var scindex = (count - 1) * this.TitleList.Count / this.SmallCount;
-                var ecindex = count * this.TitleList.Count / this.SmallCount;
+                var scindex = (count - 1) * this.TitleList.Count / smallCount;
+                var ecindex = count * this.TitleList.Count / smallCount;
                 for (int j = scindex; j < ecindex; j++)
                 {
                     var cValue = TempCache.GetCellDataBySheetPos(this.TitleList[j].Value, this.ValidColumnIndex[i]);
@@ -143,8 +144,8 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.LogicTable.Reader
                     result.Conditions.Add(tempKvP);
                 }
                 var gs = groups.ToList();
-                var gscindex = (count - 1) * gs.Count() / this.SmallCount;
-                var gsecindex = count * gs.Count() / this.SmallCount;
+                var gscindex = (count - 1) * gs.Count() / smallCount;
+                var gsecindex = count * gs.Count() / smallCount;
                 for (int j = gscindex; j < gsecindex; j++)
                 {
                     var groupKey = gs[j].Key;
