@@ -73,9 +73,10 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.Tests
         [Fact]
         public void GetValuesFromGLRows_NameTheColumnOfEachParameter()
         {
-            var vb = Compile(Row("#H,D", null, null, "GetValuesFromGL(\"T1\",\"h\")"), Row("#Gap", null, null, "GetValuesFromGL(\"T2\",\"g\")"));
+            var vb = Compile(Row("#H,D", null, null, "GetValuesFromGL(\"T1\",\"h\")"), Row("#Gap", null, null, "GetValuesFromGL(\"T2\",\"g\")"),
+                Row("#Len", null, null, "GetValuesFromGL(\"T3\", \"l\")"));
 
-            Assert.Contains("Public Sub Formula()\nGetValuesFromGL(\"T1\",\"H<h,D<D\")\nGetValuesFromGL(\"T2\",\"Gap<g\")\nSetParaValueShow()\nEnd Sub", vb);
+            Assert.Contains("Public Sub Formula()\nGetValuesFromGL(\"T1\",\"H<h,D<D\")\nGetValuesFromGL(\"T2\",\"Gap<g\")\nGetValuesFromGL(\"T3\",\"Len<l\")\nSetParaValueShow()\nEnd Sub", vb);
         }
 
         [Fact]

@@ -134,7 +134,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
       string[] strArray = methodStr.Substring("GetValuesFromGL(".Length).Trim(new char[] { '(', ')', '\"' }).Split(new char[] { '\"' });
       propertyName = propertyName.TrimStart(new char[] { '#' });
       string[] nameStrs = propertyName.Split(new char[] { ',' });
-      strArray = Enumerable.ToArray<string>(Enumerable.Where<string>(strArray, o => o != ","));
+      strArray = Enumerable.ToArray<string>(Enumerable.Where<string>(strArray, o => o.Trim() != ","));
       if (strArray.Length == 1)
         strArray = new string[] { strArray[0], propertyName };
       if (strArray.Length > 1 && !strArray[1].Contains<char>('<'))
