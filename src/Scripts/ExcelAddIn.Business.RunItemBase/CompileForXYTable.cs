@@ -98,7 +98,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                             for (int m = 0; m < conditionValueCount; m++)
                             {
                                 customKeyValueConditionValue = conditionResult.Conditions[m];
-                                conditionFun.AddStatement(new VBStatementConst("tempList.Add(New KeyValuePair(Of String, String)(\"" + customKeyValueConditionValue.Key.Replace("\"", "\"\"") + "\", \"" + (customKeyValueConditionValue.Value != null ? customKeyValueConditionValue.Value.Trim(new[] { '\"' }).Replace("\"", "\"\"") : customKeyValueConditionValue.Value) + "\"))"));
+                                conditionFun.AddStatement(new VBStatementConst("tempList.Add(New KeyValuePair(Of String, String)(" + VBCodeGenMisc.StringLiteral(customKeyValueConditionValue.Key) + ", " + VBCodeGenMisc.StringLiteral(customKeyValueConditionValue.Value) + "))"));
                             }
                         }
                         #endregion
@@ -110,7 +110,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                             for (int m = 0; m < conditionValueCount; m++)
                             {
                                 customKeyValueConditionValue = conditionResult.Results[m];
-                                conditionFun.AddStatement(new VBStatementConst("tempList.Add(New KeyValuePair(Of String, String)(\"" + customKeyValueConditionValue.Key.Replace("\"", "\"\"") + "\", \"" + (customKeyValueConditionValue.Value != null ? customKeyValueConditionValue.Value.Trim(new[] { '\"' }).Replace("\"", "\"\"") : customKeyValueConditionValue.Value) + "\"))"));
+                                conditionFun.AddStatement(new VBStatementConst("tempList.Add(New KeyValuePair(Of String, String)(" + VBCodeGenMisc.StringLiteral(customKeyValueConditionValue.Key) + ", " + VBCodeGenMisc.StringLiteral(customKeyValueConditionValue.Value) + "))"));
                             }
                         }
                         #endregion
