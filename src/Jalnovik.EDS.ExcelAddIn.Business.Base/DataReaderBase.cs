@@ -232,8 +232,8 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
             for (int i = 1; i <= fullRange.ColumnCount; ++i)
             {
                 var title = fullRange.GetCellDataByRangePos(1, i);
-                var fsc = Config.ColumnInfoList.Where(s => s.Name == IDColumnName).FirstOrDefault();
-                if (title == fsc.ExcelChsDesc)
+                var idColumnConfig = Config.ColumnInfoList.Where(s => s.Name == IDColumnName).FirstOrDefault();
+                if (title == idColumnConfig.ExcelChsDesc)
                     return i;
             }
             return -1;
@@ -255,14 +255,14 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
         /// <returns></returns>
         public List<Point> FindEntitySheetRowRange()
         {
-            int hr = -1;
+            int idColumnIndex = -1;
 
             if (!string.IsNullOrEmpty(IDColumnName))
             {
-                hr = FindIDColumnIndex(this.TempCache);
+                idColumnIndex = FindIDColumnIndex(this.TempCache);
             }
 
-            List<Point> list = new List<Point>(FindAllEntityRowRange(hr));
+            List<Point> list = new List<Point>(FindAllEntityRowRange(idColumnIndex));
 
             for (var i = 0; i < list.Count; ++i)
             {
@@ -353,14 +353,14 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
         public virtual List<T> GetDataListWithFullRange()
         {
             ColumnNameCollections = GetAreaTitle(this.TempCache);
-            int idStartRow = -1;
+            int idColumnIndex = -1;
             if (!string.IsNullOrEmpty(IDColumnName)
                 && ColumnNameCollections.ContainsKey(IDColumnName))
             {
-                idStartRow = ColumnNameCollections[IDColumnName];
+                idColumnIndex = ColumnNameCollections[IDColumnName];
             }
             //获取所有参数的RowRange
-            List<Point> rowRangeList = this.FindAllEntityRowRange(idStartRow);
+            List<Point> rowRangeList = this.FindAllEntityRowRange(idColumnIndex);
             return GetRealData(rowRangeList);
         }
 
@@ -469,9 +469,9 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
 
             var colID = Config.ColumnInfoList.FirstOrDefault(p => p.IsIDColumn == 1);
 
-            var zolindex = ColumnNameCollections[colID.Name];
+            var idColumnIndex = ColumnNameCollections[colID.Name];
 
-            string idvalue = this.TempCache[rowRangeX, zolindex];
+            string idvalue = this.TempCache[rowRangeX, idColumnIndex];
 
             var entitytBase = tempEntity as EntityBase;
 
@@ -549,10 +549,10 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
 
             for (int j = 1; j <= fullRange.ColumnCount; j++)
             {
-                var sqlCellText = fullRange.GetCellDataByRangePos(1, j);
-                if (string.IsNullOrEmpty(sqlCellText) || sqlCellText.Length <= 0)
+                var cellText = fullRange.GetCellDataByRangePos(1, j);
+                if (string.IsNullOrEmpty(cellText) || cellText.Length <= 0)
                     continue;
-                var col = FindColConfigByRangeTitle(sqlCellText);
+                var col = FindColConfigByRangeTitle(cellText);
                 if (col != null)
                 {
                     ColumnNameCollections.Add(col.Name, j);
