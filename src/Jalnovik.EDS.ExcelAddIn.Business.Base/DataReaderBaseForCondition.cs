@@ -49,7 +49,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                 if (isEnd)
                     break;//遇到 "End Caluclation"就停止计算
 
-                KeyValuePair<string, int> kvpConditionObj2 = new KeyValuePair<string, int>();//冗余条件列，根据Offset推算出来的，大部分情况下不是在读取的字段里面的
+                KeyValuePair<string, int> conditionColumn = new KeyValuePair<string, int>();//冗余条件列，根据Offset推算出来的，大部分情况下不是在读取的字段里面的
                 bool existConditionCol = false;
                 bool isCommented = false;
 
@@ -83,7 +83,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                     if (IsRangeConditionColumn(kvp, pRange.X))
                     {
                         existConditionCol = true;
-                        kvpConditionObj2 = kvp;
+                        conditionColumn = kvp;
                     }
                     else
                     {
@@ -120,7 +120,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                     LogicTableReader reader = new LogicTableReader(GetTableType(), InputParameterList, InternalParameterList, GetResultList(ColumnNameCollections));
                     SetTableReaderForPBomTable(reader);
                     Point pStart = RangePosForSheet(new Point(pRange.X + TableOffset.X,
-                        kvpConditionObj2.Value + TableOffset.Y));
+                        conditionColumn.Value + TableOffset.Y));
 
                     // logic access interface
                     conditionResult = reader.GetTableConditions(pStart.X, 

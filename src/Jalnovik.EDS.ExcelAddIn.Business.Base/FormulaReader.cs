@@ -54,15 +54,15 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                 {
                     #region Column Set Label
 
-                    foreach (KeyValuePair<String, Int32> type in ColumnNameCollections)
+                    foreach (KeyValuePair<String, Int32> column in ColumnNameCollections)
                     {
 
 
                         //区域对应列配置
-                        var colConfig = this.FindColConfigByRangeColumnName(type.Key);
+                        var colConfig = this.FindColConfigByRangeColumnName(column.Key);
                         if (colConfig.Name == "PropertyName" || colConfig.Name == "Remark")
                         {
-                            var cellDataValue = TempCache[itr.X, type.Value];
+                            var cellDataValue = TempCache[itr.X, column.Value];
                             
                             if (OperationData.Instance.CurrentOperation == OperationType.Report
                                     && cellDataValue != null
@@ -73,18 +73,18 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                             }
                         }
 
-                        if (IsRangeConditionColumn(type, itr.X))
+                        if (IsRangeConditionColumn(column, itr.X))
                         {//如果是表字段
                             hasConditions = true; 
-                            tmpColToFindTable = type; //保存公式列
+                            tmpColToFindTable = column; //保存公式列
                             continue;
                         }
 
                         
-                        string cellData = TempCache[itr.X, type.Value];
+                        string cellData = TempCache[itr.X, column.Value];
                         if (colConfig.IsCorrespondMember == 1)
                         {
-                            PropertyInfo fInfo = typeof(FormulaEntity).GetProperty(type.Key, (BindingFlags.Instance | BindingFlags.Public | BindingFlags.IgnoreCase));
+                            PropertyInfo fInfo = typeof(FormulaEntity).GetProperty(column.Key, (BindingFlags.Instance | BindingFlags.Public | BindingFlags.IgnoreCase));
                             if (fInfo != null)
                             {
                                 fInfo.SetValue(tempEntity, Convert.ChangeType(cellData, fInfo.PropertyType), null);
@@ -105,8 +105,8 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                     if (hasConditions && !hasRemoveDeletedData)
                     {
                         object conditions = null;
-                        int tableType = 0;
-                        int conColumIndex = GetConditionColumnFieldValue(ref tableType);
+                        int columnGap = 0;
+                        int columns = GetConditionColumnFieldValue(ref columnGap);
 
                         var ltReader = new LogicTableReader(GetTableType(), InputParameterList, InternalParameterList, GetResultList(this.ColumnNameCollections));
                         #region 应急
@@ -117,7 +117,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
 
                         conditions = ltReader.GetTableConditions(tablePoint.X, tablePoint.Y,
                                 itr.Y - itr.X + 1 - TableOffset.X,
-                                conColumIndex, tableType, TempCache);
+                                columns, columnGap, TempCache);
 
                         (tempEntity as EntityBaseForCondition).Condition = conditions as List<ConditionResult>;
 
