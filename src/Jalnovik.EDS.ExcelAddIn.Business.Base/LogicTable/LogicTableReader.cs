@@ -140,7 +140,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.LogicTable
         {
             InputParameterList = inputParameterList;
             InternalParameterList = internalParameterList;
-            SystemParameterList = SystemParams.GetSystemParams().ToList<InputParameterEntity>();
+            SystemParameterList = SystemParams.GetSystemParams().ToList();
             TableType = tableType;
             YGroupCount = 1;
             ValidRowIndex2 = new List<int>();

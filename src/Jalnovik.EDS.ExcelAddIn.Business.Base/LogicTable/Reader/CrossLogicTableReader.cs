@@ -120,7 +120,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.LogicTable.Reader
             this.VertTitleColumnIndex = tableColumnIndex;
 
             tableRowIndex = TableLeftTopCornerRow;
-            for (; tableRowIndex < (int)this.HorzTitleRowIndex; tableRowIndex++)
+            for (; tableRowIndex < this.HorzTitleRowIndex; tableRowIndex++)
             {
                 string cv = TempCache.GetCellDataBySheetPos(tableRowIndex, this.VertTitleColumnIndex);
                 VertTitleList.Add(new KeyValuePair<string, int>(cv, tableRowIndex));
@@ -148,7 +148,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.LogicTable.Reader
 
             var rowIndex = rect.Top;
             List<int> tempVRows = new List<int>();
-            List<int> tempVColumnws = new List<int>();
+            List<int> tempVColumns = new List<int>();
             #endregion
 
             //找水平标题行
@@ -164,7 +164,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.LogicTable.Reader
                         var ev1 = TempCache.GetCellDataBySheetPos(rowIndex, cIndex + 1);
                         if (ev1 != null && ev1.ToUpper().StartsWith("R:"))
                         {
-                            this.CurrentTableType = Convert.ToString((ev)) + "/" + Convert.ToString((ev1));
+                            this.CurrentTableType = ev + "/" + ev1;
                         }
                     }
 
@@ -191,7 +191,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.LogicTable.Reader
                 }
                 else
                 {
-                    tempVColumnws.Add(columnIndex);
+                    tempVColumns.Add(columnIndex);
                 }
                 columnIndex += ColumnGap;
             }
@@ -207,7 +207,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.LogicTable.Reader
                 VertTitleList.Add(new KeyValuePair<string, int>(v, r));
             }
 
-            foreach (var c in tempVColumnws)
+            foreach (var c in tempVColumns)
             {
                 string v = TempCache.GetCellDataBySheetPos(this.HorzTitleRowIndex, c);
                 HorzTitleList.Add(new KeyValuePair<string, int>(v, c));

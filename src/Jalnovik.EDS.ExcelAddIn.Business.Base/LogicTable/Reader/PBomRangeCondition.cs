@@ -66,11 +66,11 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.LogicTable.Reader
             //添加条件值
             foreach (int rowIndex in ValidRowIndex)
             {
-                foreach (var pNKeyList in ResultRangeList)
+                foreach (var resultColumn in ResultRangeList)
                 {
-                    CustomKeyValuePair pair = new CustomKeyValuePair(pNKeyList.Key,
-                        TempCache.GetCellDataBySheetPos(rowIndex, pNKeyList.Value));
-                    pair.ValuePoint = GetCoordInSelf(rowIndex, pNKeyList.Value);
+                    CustomKeyValuePair pair = new CustomKeyValuePair(resultColumn.Key,
+                        TempCache.GetCellDataBySheetPos(rowIndex, resultColumn.Value));
+                    pair.ValuePoint = GetCoordInSelf(rowIndex, resultColumn.Value);
                     result.Results.Add(pair);
                 }
             }

@@ -26,17 +26,17 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.LogicTable.Reader
                 o.Key.StartsWith(ConditionRangeNamePrefix.MergedXLogic.ToString()) ||
                 o.Key.StartsWith(ConditionRangeNamePrefix.Routing.ToString())) && o.Value.Top >= row && o.Value.Left >= column
                     && (o.Value.Bottom - 1 <= MaxRowCount + row - 1)).ToList();
-            int tableCResultMaxCol = MaxColumnCount, tableCReluntRowCount = MaxRowCount;
+            int tableCResultMaxCol = MaxColumnCount, tableCResultRowCount = MaxRowCount;
             if (pairs.Any())
             {
                 KeyValuePair<string, System.Drawing.Rectangle> pair = pairs.OrderByDescending(o => o.Value.Width).ThenByDescending(o => o.Value.Height).First();
                 tableCResultMaxCol = pair.Value.Width;
-                tableCReluntRowCount = pair.Value.Height - 1;
+                tableCResultRowCount = pair.Value.Height - 1;
                 for (int j = column; j < tableCResultMaxCol + column; j++)
                 {
                     if (!string.IsNullOrEmpty(TempCache.GetCellDataBySheetPos(row +pair.Value.Height - 1, j)))
                     {
-                        tableCReluntRowCount += 1;
+                        tableCResultRowCount += 1;
                         break;
                     }
                 }
@@ -65,7 +65,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.LogicTable.Reader
             }
             //找到有效行的信息
             column = TableLeftTopCornerColumn;
-            for (int i = 1; i < tableCReluntRowCount; )
+            for (int i = 1; i < tableCResultRowCount; )
             {
                 if (!string.IsNullOrEmpty(TempCache.GetCellDataBySheetPos(++row, column)) ||
                     ResultRangeList.Any(rl => !string.IsNullOrEmpty(TempCache.GetCellDataBySheetPos(row, rl.Value))))

@@ -24,8 +24,8 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base.LogicTable.Reader
 
         private void FindTitlesAndValidRows()
         {
-            var tableColumnIndex = (int)TableLeftTopCornerColumn;
-            int tableRowIndex = (int)TableLeftTopCornerRow;
+            var tableColumnIndex = TableLeftTopCornerColumn;
+            int tableRowIndex = TableLeftTopCornerRow;
 
             #region 查找行和对应列集合
 
