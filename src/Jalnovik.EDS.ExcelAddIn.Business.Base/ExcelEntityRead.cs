@@ -90,9 +90,9 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
         public Dictionary<string, object> GetDependMarkItemsAll(string dependMarkItems,object reader)
         {
             Dictionary<string, object> dict = new Dictionary<string,object>();
-            foreach (var row in dependMarkItems.Split(',').Select(p => p.Trim()).ToList())
+            foreach (var rangeName in dependMarkItems.Split(',').Select(p => p.Trim()).ToList())
             {
-                EpdRangeInfoDto rangeInfo = GetRangeFullInfo(row);
+                EpdRangeInfoDto rangeInfo = GetRangeFullInfo(rangeName);
                 object tmpreader = GetDataReader(rangeInfo);
                 Dictionary<string, object> dependDataList = new Dictionary<string, object>();
                 if (rangeInfo.RangeFullInfo.IDDependRange != null && rangeInfo.RangeFullInfo.IDDependRange.Length > 0)
@@ -102,7 +102,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                 CommonHelper.SetDependData(tmpreader, dependDataList);
 
                 List<System.Drawing.Point> entitylist = CommonHelper.FindEntitySheetRowRange(tmpreader);
-                dict[row] = entitylist;
+                dict[rangeName] = entitylist;
             }
             return dict;
         }
