@@ -114,11 +114,11 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
             foreach (var pairBrackets in brackets)
             {
                 int leftNumber = 0;
-                int flag = 0; // 锁
+                int firstBracket = 0; // 锁
                 int last = 0;
                 int count = 0;
                 int rightcount = 0;
-                bool chagnLines = false;
+                bool inString = false;
 
                 for (int index = 0; index < exp.Length; index++)
                 {
@@ -132,10 +132,10 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                     //是否进入换行状态
                     if (c == '"')
                     {
-                        chagnLines = !chagnLines;
+                        inString = !inString;
                     }
 
-                    if (!chagnLines)
+                    if (!inString)
                     {
                         if ((c < 'a' || c > 'z') && (c < 'A' || c > 'Z') && c != '_'
                            && c != '+' && c != '-' && c != '*' && c != '/'
@@ -151,9 +151,9 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                         if (c == pairBrackets.Key)
                         {
                             leftNumber++;
-                            if (flag == 0)
+                            if (firstBracket == 0)
                             {
-                                flag = 1;
+                                firstBracket = 1;
                             }
 
                             last = 1;
@@ -162,9 +162,9 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                         else if (c == pairBrackets.Value)
                         {
                             leftNumber--;
-                            if (flag == 0)
+                            if (firstBracket == 0)
                             {
-                                flag = 2;
+                                firstBracket = 2;
                                 break;
                             }
 
@@ -184,7 +184,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                     }   // 如果是在字符串之内，就不考虑换行符是什么了.
                 }
 
-                if (flag == 2)
+                if (firstBracket == 2)
                 {
                     errorExpressions.Add(new FormulaValueStatement(statement.RowIndex, statement.ColumnIndex, statement.Content, LanguageHelper.GetString("FormulaRightBracketCannotStart")));
                 } else if (last == 1)
@@ -365,9 +365,9 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                                 {
                                     var row = expressions[i].RowIndex;
                                     var col = expressions[i].ColumnIndex;
-                                    string str1 = expressions[i].Content;
-                                    var str2 = string.Format(LanguageHelper.GetString("CannotUseNotDefinedParameters"), parmeter);
-                                    errorExpressions.Add(new FormulaValueStatement(row, col, str1, str2));
+                                    string content = expressions[i].Content;
+                                    var errorMsg = string.Format(LanguageHelper.GetString("CannotUseNotDefinedParameters"), parmeter);
+                                    errorExpressions.Add(new FormulaValueStatement(row, col, content, errorMsg));
                                 }
                             }
                         }
