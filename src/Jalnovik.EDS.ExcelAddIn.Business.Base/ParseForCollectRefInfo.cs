@@ -8,34 +8,34 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
     {
         public static int? ParseDrawingTypeId(int? savePropId, int? computePropId)
         {
-            bool IsSavePropIdS;
-            bool IsCommntUIDS;
+            bool isSavePropIdUnset;
+            bool isComputePropIdUnset;
             if (savePropId == -1)
-                IsSavePropIdS = true;
+                isSavePropIdUnset = true;
             else if (savePropId == null)
-                IsSavePropIdS = true;
+                isSavePropIdUnset = true;
             else
-                IsSavePropIdS = false;
+                isSavePropIdUnset = false;
             if (computePropId == -1)
-                IsCommntUIDS = true;
+                isComputePropIdUnset = true;
             else if (computePropId == null)
-                IsCommntUIDS = true;
+                isComputePropIdUnset = true;
             else
-                IsCommntUIDS = false;
+                isComputePropIdUnset = false;
 
-            if (IsSavePropIdS && IsCommntUIDS)
+            if (isSavePropIdUnset && isComputePropIdUnset)
             {
                 throw new Exception(LanguageHelper.GetString("CollectRefInfo_ConfigurationForReferenceQueryDataColumns"));
             }
             else
             {
-                if (!IsSavePropIdS && !IsCommntUIDS && savePropId != computePropId)
+                if (!isSavePropIdUnset && !isComputePropIdUnset && savePropId != computePropId)
                 {
                     throw new Exception(LanguageHelper.GetString("CollectRefInfo_ConfigurationForReferenceQueryDataColumns"));
                 }
             }
 
-            if (IsSavePropIdS == false)
+            if (isSavePropIdUnset == false)
             {
                 if (!savePropId.Equals(null))
                 {
