@@ -290,9 +290,9 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
             try
             {
                 EpdRangeInfoDto formulConfig;
-                EpdRangeInfoDto formulConfig2;
+                EpdRangeInfoDto propFormulConfig;
                 var readedFormulaData = FindReadedFormulaDataForFixRange((FileTypeFlag)CurFileTypeRange.Key, "Formula", out formulConfig);
-                var readedFormulaDataForPropSave = FindReadedFormulaDataForFixRange((FileTypeFlag)CurFileTypeRange.Key, "PropFormula", out formulConfig2);
+                var readedFormulaDataForPropSave = FindReadedFormulaDataForFixRange((FileTypeFlag)CurFileTypeRange.Key, "PropFormula", out propFormulConfig);
                 if (readedFormulaData != null)
                 {
                     foreach (var formulaEntity in readedFormulaData)
@@ -316,13 +316,13 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                     {
                         if (formulaEntity.PropertyName != null)
                         {
-                            if (formulConfig2.ColumnInfoList.Count(s => s.Name.Contains("Formula")) == 1)
+                            if (propFormulConfig.ColumnInfoList.Count(s => s.Name.Contains("Formula")) == 1)
                             {
-                                GetFormulaInfoForSingleAssignment(formulConfig2, formulaEntity);
+                                GetFormulaInfoForSingleAssignment(propFormulConfig, formulaEntity);
                             }
                             else
                             {
-                                GetFormulaInfoForMultipleAssignment(formulConfig2, formulaEntity);
+                                GetFormulaInfoForMultipleAssignment(propFormulConfig, formulaEntity);
                             }
                         }
                     }
@@ -337,11 +337,11 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
         private void GetFormulaInfoForMultipleAssignment(EpdRangeInfoDto formulConfig, FormulaEntity formulaEntity)
         {
             var formulaVarAssign = formulaEntity.PropertyName.Split(',').Select(p => p.Trim()).ToList();
-            var num = formulaVarAssign.Count > 12 ? 12 : formulaVarAssign.Count;
+            var formulaCount = formulaVarAssign.Count > 12 ? 12 : formulaVarAssign.Count;
             BranchType branchType = (BranchType)formulConfig.RangeFullInfo.BranchType.Value;
             if (formulaEntity.Condition == null)
             {
-                for (var i = 0; i < num; i++)
+                for (var i = 0; i < formulaCount; i++)
                 {
                     var formulaN = string.Format("Formula{0}", (i + 1).ToString());
                     var colConfig = formulConfig.ColumnInfoList.SingleOrDefault(p => p.Name == formulaN);
@@ -360,7 +360,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                 for (var conditionNum = 0; conditionNum < formulaEntity.Condition.Count; conditionNum++)
                 {
                     var judgePositive = formulaEntity.Condition[conditionNum].Results.Where(p => p.Value != null).Count();
-                    for (var i = 0; i < num; i++)
+                    for (var i = 0; i < formulaCount; i++)
                     {
                         var formulaN = string.Format("Formula{0}", (i + 1).ToString());
                         var colConfig = formulConfig.ColumnInfoList.SingleOrDefault(p => p.Name == formulaN);
