@@ -93,7 +93,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
         {
             string errText = error.ErrorText;
             int rowStart = -1;
-            int colStart = -1;
+            int rowEnd = -1;
             string rangeName = string.Empty;
             string text = string.Empty;
             if (errText.StartsWith(OptionStrict))
@@ -114,12 +114,12 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                         }
                         rangeName = match.Groups[1].Value.Trim();
                         rowStart = int.Parse(match.Groups[2].Value.Trim());
-                        colStart = int.Parse(match.Groups[3].Value.Trim());
+                        rowEnd = int.Parse(match.Groups[3].Value.Trim());
                         break;
                     }
                 }
             }
-            return new ErrorInformation(new ViewRange(new ViewRange(rowStart, -1), new ViewRange(colStart, -1)), rangeName, errText, text);
+            return new ErrorInformation(new ViewRange(new ViewRange(rowStart, -1), new ViewRange(rowEnd, -1)), rangeName, errText, text);
         }
 
         public bool ComplierAndGetDll(string script, out List<ErrorInformation> ErrorInformations, out byte[] data)
