@@ -73,7 +73,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                         {
                             switch (config.RangeFullInfo.BranchType.Value)
                             {
-                                case 0:
+                                case (int)BranchType.Main:
                                     {
                                         if (inPutInternalList is List<InputParameterEntity>)
                                         {
@@ -85,7 +85,6 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                                                     param.Name = pe.PropertyName;
                                                     param.ValueRange = pe.ValueList;
                                                     param.UsageType = ConstParameter.InputParam;
-                                                    param.ValueRange = param.ValueRange;
                                                     param.OrderId = pe.ID;
 
                                                     if (DataParameterList.Where(p => p.Name == param.Name).Count() == 0)
@@ -107,7 +106,6 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                                                    
                                                         param.UsageType = ConstParameter.InternalParam;
                                                    
-                                                    param.ValueRange = param.ValueRange;
                                                     param.OrderId = pe.ID;
                                                     if (DataParameterList.Where(p => p.Name == param.Name).Count() == 0)
                                                     {
@@ -118,7 +116,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                                         }
                                         break;
                                     }
-                                case 1:
+                                case (int)BranchType.Branch:
                                     {
                                         if (inPutInternalList is List<InputParameterEntity>)
                                         {
