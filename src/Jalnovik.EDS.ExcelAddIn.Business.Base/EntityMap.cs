@@ -31,7 +31,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
             //子实体的类型必须和自己的类型一样.
             foreach (var x in item.GetType().GetProperties().Where(p => p.GetValue(item, null) is System.Collections.IList).ToList())
             {
-                var o = (x as System.Reflection.PropertyInfo).GetValue(item, null);
+                var o = x.GetValue(item, null);
                 //第一个元素是否满足条件.
                 foreach (var t in o as System.Collections.IList)
                 {
