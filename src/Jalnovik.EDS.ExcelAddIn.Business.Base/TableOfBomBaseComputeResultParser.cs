@@ -9,7 +9,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
     {
         public TableOfBomBaseComputeResultParser()
         {
-            GenStmtSelector = 3;
+            GenStmtSelector = SELECT_SIMPLE;
             Bom = new VBBom();
         }
 

@@ -9,7 +9,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
     {
         public TableOfPartInfoComputeResultParser()
         {
-            GenStmtSelector = 3;
+            GenStmtSelector = SELECT_SIMPLE;
             BomItem = new VBBomItem();
         }
 

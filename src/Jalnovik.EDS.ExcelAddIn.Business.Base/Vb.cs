@@ -918,7 +918,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
             bool isGen = false;
 
             //TableAllNA判断
-            if ((this.GenStmtSelector & 4) > 0)
+            if ((this.GenStmtSelector & GEN_NA_ROW_SELECTED) > 0)
             {
                 genStatement.LogicExpression = new VBLogicTextFactor(
                     VBCodeGenMisc.Equal(ReturnValue.GetFullName(true), EnumBomTableComputeResult.NA_ROW_SELECTED));
@@ -929,7 +929,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
 
 
             //一行未选中判断
-            if ((this.GenStmtSelector & 2) > 0)
+            if ((this.GenStmtSelector & GEN_NONE_ROW_SELECTED) > 0)
             {
                 VBLogicTextFactor noRowSelected;
                 if (this.TableType.Exists(pp => SystemKey.IsPN(pp)))
@@ -968,7 +968,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
             }
 
             //表格变量为引用时的判断
-            if ((this.GenStmtSelector & 1) > 0)
+            if ((this.GenStmtSelector & GEN_USING_NOT_BE_ASSIGNMENTED_VAR) > 0)
             {
                 var rangEx = new VBLogicTextFactor(
                     VBCodeGenMisc.Equal(ReturnValue.GetFullName(true), EnumBomTableComputeResult.USING_NOT_BE_ASSIGNMENTED_VAR));
