@@ -492,7 +492,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
         {
             return new VBStatementConst()
                    {
-                       ConstStmt = GenCallString(paraList as string[])
+                       ConstStmt = GenCallString(paraList)
                    };
 
         }
