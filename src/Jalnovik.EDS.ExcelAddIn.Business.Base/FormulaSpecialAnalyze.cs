@@ -8,7 +8,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
     {
         private const string FunctionPrefix = "ExpressionSubFunc";
 
-        private int _sunFuncIndex = 1;
+        private int _subFuncIndex = 1;
 
         private string _functionName;
 
@@ -190,7 +190,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                 param += valueStr;
             }
 
-            _functionName = FunctionPrefix + (_sunFuncIndex++);
+            _functionName = FunctionPrefix + (_subFuncIndex++);
             // 创建函数
             var func = new VBFunction(_functionName);
             func.ReturnType = ReturnType;

@@ -38,8 +38,8 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                 return null;
             }
 
-            var dic = AttributeFinder.CollectCompileInfo(typeof(T), RangeName);
-            foreach (var info in dic)
+            var compileInfoList = AttributeFinder.CollectCompileInfo(typeof(T), RangeName);
+            foreach (var info in compileInfoList)
             {
                 if (info.BomMemberName.ToUpper() == VBBomItem.GetIDFieldName())
                 {
