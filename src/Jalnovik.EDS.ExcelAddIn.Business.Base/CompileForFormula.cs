@@ -63,8 +63,8 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
       this.MainConfig = config;
       this.PropConfig = propConfig;
       this.Formulas = this.DealFormulas(FormulaList);
-      this.propFoumlas = ((IEnumerable<FormulaEntity>)this.Formulas).Where<FormulaEntity>((Func<FormulaEntity, bool>)(o =>  o.PropertyName.StartsWith("PartPropAssignDic("))).ToList<FormulaEntity>();
-      this.propFoumlas.ForEach((Action<FormulaEntity>)(o => this.Formulas.Remove(o)));
+      this.propFoumlas = this.Formulas.Where(o => o.PropertyName.StartsWith("PartPropAssignDic(")).ToList();
+      this.propFoumlas.ForEach(o => this.Formulas.Remove(o));
       this.InputParamType = 1;
       this.CheckReferenceParamList = new List<VBVariable>();
     }
@@ -96,9 +96,9 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
               else if (entity1.PropertyName != null && entity1.PropertyName.StartsWith("#") && (entity1.FormulaDetailLinkupValue != null && entity1.FormulaDetailLinkupValue.ToLower().StartsWith("getvaluesfromgl(")))
                 entity1.FormulaDetailLinkupValue = FillGetValuesFromGLMethod(entity1.FormulaDetailLinkupValue, entity1.PropertyName);
             }
-            else if (((EntityBaseForCondition) entity1).Condition != null)
+            else if (entity1.Condition != null)
             {
-              foreach (ConditionResult conditionResult in ((EntityBaseForCondition) entity1).Condition)
+              foreach (ConditionResult conditionResult in entity1.Condition)
               {
                 if (conditionResult.Results != null)
                 {
@@ -120,7 +120,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
               }
             }
           }
-          collection.AddRange((IEnumerable<FormulaEntity>) formulaEntityList1);
+          collection.AddRange(formulaEntityList1);
         }
       }
       return collection;
@@ -134,7 +134,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
       string[] strArray = methodStr.Substring("GetValuesFromGL(".Length).Trim(new char[] { '(', ')', '\"' }).Split(new char[] { '\"' });
       propertyName = propertyName.TrimStart(new char[] { '#' });
       string[] nameStrs = propertyName.Split(new char[] { ',' });
-      strArray = Enumerable.ToArray<string>(Enumerable.Where<string>(strArray, o => o.Trim() != ","));
+      strArray = strArray.Where(o => o.Trim() != ",").ToArray();
       if (strArray.Length == 1)
         strArray = new string[] { strArray[0], propertyName };
       if (strArray.Length > 1 && !strArray[1].Contains<char>('<'))
@@ -152,7 +152,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
         }
         strArray[1] = string.Join(",", resultNameStrs);
       }
-      return string.Format("GetValuesFromGL(\"{0}\",\"{1}\"{2})", (object)strArray[0], (object)strArray[1], (strArray.Length > 2 ? (object)string.Format(",\"{0}\"", (object)strArray[2]) : (object)string.Empty));
+      return string.Format("GetValuesFromGL(\"{0}\",\"{1}\"{2})", strArray[0], strArray[1], (strArray.Length > 2 ? string.Format(",\"{0}\"", strArray[2]) : string.Empty));
     }
 
     private XElement IsEquation(string formula)
@@ -181,28 +181,19 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
           entity1 = this.PropConfig;
         else
           entity1 = this.MainConfig;
-      EpdColumnConfigDto ColumnConfig = Enumerable.FirstOrDefault<EpdColumnConfigDto>(entity1.ColumnInfoList, p =>
-      {
-        int? isIdColumn = p.IsIDColumn;
-        int flagValue = 1;
-        if ((isIdColumn.GetValueOrDefault() == flagValue ? (isIdColumn.HasValue ? 1 : 0) : 0) == 0)
-          return false;
-        return true;
-      });
+      EpdColumnConfigDto ColumnConfig = entity1.ColumnInfoList.FirstOrDefault(p => p.IsIDColumn == 1);
       if (ColumnConfig == null)
           return flag;
       string Name = ColumnConfig.Name;
       string remark = string.Empty;
-      int? isCorrespondMember = ColumnConfig.IsCorrespondMember;
-      int num = 1;
-      if ((isCorrespondMember.GetValueOrDefault() == num ? (isCorrespondMember.HasValue ? 1 : 0) : 0) != 0)
+      if (ColumnConfig.IsCorrespondMember == 1)
       {
         PropertyInfo property = typeof (FormulaEntity).GetProperty(Name);
         if (property != null)
-          remark = (string) property.GetValue((object) entity, (object[]) null);
+          remark = (string) property.GetValue(entity, null);
       }
       else
-        ((EntityBase) entity).Data.TryGetValue(Name, out remark);
+        entity.Data.TryGetValue(Name, out remark);
       if (SystemKey.IsRemark(remark))
         flag = true;
       return flag;
@@ -210,7 +201,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
 
     private List<FormulaEntity> DealFormularEntity(FormulaEntity entity)
     {
-      List<FormulaEntity> formulaEntityList = (List<FormulaEntity>) null;
+      List<FormulaEntity> formulaEntityList = null;
       string[] paras;
       if (this.IsMulitParas(entity.PropertyName,out paras))
         formulaEntityList = this.SplitMulitParaEntitys(entity, paras);
@@ -232,7 +223,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
         foreach (string key in this.GetResultColumns(entity1.RangeCondition.ResultColumnNameList))
         {
           string str = string.Empty;
-          if (((EntityBase) entity).Data.TryGetValue(key, out str) && !string.IsNullOrEmpty(str))
+          if (entity.Data.TryGetValue(key, out str) && !string.IsNullOrEmpty(str))
           {
             entity.FormulaDetailLinkupValue = str;
             break;
@@ -256,24 +247,24 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
       {
         FormulaEntity newEntity = new FormulaEntity();
         newEntity.PropertyName = paras[index];
-        if (((EntityBaseForCondition) srcEntity).Condition != null && ((EntityBaseForCondition) srcEntity).Condition.Count > 0)
+        if (srcEntity.Condition != null && srcEntity.Condition.Count > 0)
         {
-          ((EntityBaseForCondition) newEntity).Condition = new List<ConditionResult>();
+          newEntity.Condition = new List<ConditionResult>();
           int index2 = index;
-          foreach (ConditionResult conditionResult1 in ((EntityBaseForCondition) srcEntity).Condition)
+          foreach (ConditionResult conditionResult1 in srcEntity.Condition)
           {
             ConditionResult conditionResult2 = new ConditionResult();
             conditionResult2.Conditions = conditionResult1.Conditions;
-            string strID = ((IEnumerable<CustomKeyValuePair>) conditionResult1.Results).SingleOrDefault<CustomKeyValuePair>((Func<CustomKeyValuePair, bool>) (p => p.Key != null && p.Key.Trim().ToUpper() == strArray[index2].Trim().ToUpper())).Value;
+            string strID = conditionResult1.Results.SingleOrDefault(p => p.Key != null && p.Key.Trim().ToUpper() == strArray[index2].Trim().ToUpper()).Value;
             CustomKeyValuePair customKeyValuePair = new CustomKeyValuePair(CompileForFormula.FormulaValueConstStr, strID);
             conditionResult2.Results.Add(customKeyValuePair);
-            ((EntityBaseForCondition) newEntity).Condition.Add(conditionResult2);
+            newEntity.Condition.Add(conditionResult2);
           }
         }
         else
         {
           string str;
-          if (((EntityBase) srcEntity).Data.TryGetValue(strArray[index], out str))
+          if (srcEntity.Data.TryGetValue(strArray[index], out str))
             newEntity.FormulaDetailLinkupValue = str;
         }
         list.Add(newEntity);
@@ -342,7 +333,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
         string str1 = "";
         if (formula.PropertyName.ToUpper() == "#DO WHILE")
         {
-          str1 = "DoWhile_" + (object) CompileForFormula.loopIndex;
+          str1 = "DoWhile_" + CompileForFormula.loopIndex;
           formula.PropertyName = str1;
           InternalParameterEntity entity = new InternalParameterEntity()
           {
@@ -359,23 +350,23 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
         }
         else if (formula.PropertyName.ToUpper() == "#LOOP")
         {
-          vbFunction1.AddStatement((VBStatement) new VBStatementConst("Loop"));
-          vbFunction1.AddStatement((VBStatement) new VBStatementConst(string.Format("TriggerRuntimeErrorEvent(New Jalnovik.EDS.ExcelAddIn.FunctionLibrary.FunctionErrorEventArgs(\"End Loop!\"))")));
+          vbFunction1.AddStatement(new VBStatementConst("Loop"));
+          vbFunction1.AddStatement(new VBStatementConst(string.Format("TriggerRuntimeErrorEvent(New Jalnovik.EDS.ExcelAddIn.FunctionLibrary.FunctionErrorEventArgs(\"End Loop!\"))")));
           genFormulaFuncBodyFlag = true;
           continue;
         }
         else if (formula.PropertyName != null && formula.PropertyName.StartsWith("#") && formula.FormulaDetailLinkupValue != null && formula.FormulaDetailLinkupValue.ToLower().StartsWith("getvaluesfromgl("))
         {
-          vbFunction1.AddStatement((VBStatement) new VBStatementConst(formula.FormulaDetailLinkupValue));
+          vbFunction1.AddStatement(new VBStatementConst(formula.FormulaDetailLinkupValue));
           genFormulaFuncBodyFlag = true;
           continue;
         }
-        string index = "Assign" + formula.PropertyName + "_" + (object) CompileForFormula.loopIndex;
+        string index = "Assign" + formula.PropertyName + "_" + CompileForFormula.loopIndex;
         if (formula.PropertyName.StartsWith("#"))
           index = "Assign" + formula.PropertyName.TrimStart(new char[1]
           {
             '#'
-          }).Replace(',', '_') + "_" + (object) CompileForFormula.loopIndex;
+          }).Replace(',', '_') + "_" + CompileForFormula.loopIndex;
         VBFunction vbFunction2 = new VBFunction(index);
         vbFunction2.ReturnType = new BooleanType();
         List<VBVariable> source = new List<VBVariable>();
@@ -390,9 +381,9 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
         if (string.IsNullOrEmpty(formula.FormulaDetailLinkupValue))
         {
           if (formula.Condition == null || formula.Condition.Count == 0)
-            throw new Exception(string.Format(LanguageHelper.GetString("CompileForPublic_FormulaRangeVariableNotAssignmentValue"), (object) formula.PropertyName));
-          vbFunction2 = (VBFunction) null;
-          foreach (CustomKeyValuePair conditions1 in Enumerable.Where<CustomKeyValuePair>(formula.Condition[0].Conditions, o => o.Key != null))
+            throw new Exception(string.Format(LanguageHelper.GetString("CompileForPublic_FormulaRangeVariableNotAssignmentValue"), formula.PropertyName));
+          vbFunction2 = null;
+          foreach (CustomKeyValuePair conditions1 in formula.Condition[0].Conditions.Where(o => o.Key != null))
           {
             if (!(conditions1.Key.ToLower() == "#expression"))
             {
@@ -408,12 +399,12 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
           formulaCompileResult.IsSigleValue = false;
           bool flag = false;
           if (conditionResultList.DataList.Count > 0 && conditionResultList.DataList[0].Conditions.Count > 0)
-            flag = Enumerable.ToList<CustomKeyValuePair>(conditionResultList.DataList[0].Conditions).TrueForAll((Predicate<CustomKeyValuePair>) (o =>  o.Key == null || o.Key.ToLower() != "#expression" && !conditionResultList.FindVariable(o.Key).Type.IsArray));
+            flag = conditionResultList.DataList[0].Conditions.ToList().TrueForAll(o => o.Key == null || o.Key.ToLower() != "#expression" && !conditionResultList.FindVariable(o.Key).Type.IsArray);
           conditionResultList.IsFormula3D = formulaCompileResult.VariableResult is VBArrayVariable && !flag;
           conditionResultList.Compile();
         }
         else if (SystemKey.Is_(formula.FormulaDetailLinkupValue))
-          vbFunction2.Body.AddStatement((VBStatement) new VBReturnStatement("False"));
+          vbFunction2.Body.AddStatement(new VBReturnStatement("False"));
         else
         {
           formulaCompileResult.IsSigleValue = true;
@@ -423,11 +414,11 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
           conditions.Add(vbFunction2);
         if (vbFunction2 == null)
           vbFunction2 = conditionResultList.ResultDealer.CreatedFunction;
-        VBStatementAnnotation statementAnnotation = new VBStatementAnnotation(new GenAnnotationInfoForEntity("Formula", (EntityBase) formula).GenAnnotation());
+        VBStatementAnnotation statementAnnotation = new VBStatementAnnotation(new GenAnnotationInfoForEntity("Formula", formula).GenAnnotation());
         vbFunction2.Annotation = statementAnnotation;
         if (formula.PropertyName.StartsWith("#"))
         {
-          vbFunction1.Body.AddStatement((VBStatement) new VBStatementConst(vbFunction2.GenCallString(new List<string>())));
+          vbFunction1.Body.AddStatement(new VBStatementConst(vbFunction2.GenCallString(new List<string>())));
           genFormulaFuncBodyFlag = true;
         }
         else
@@ -435,23 +426,23 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
           VBVariable varInAllVars = this.FindVariableInAllVars(formula.PropertyName);
           if (!string.IsNullOrEmpty(str1))
           {
-            string str2 = "tempLevel" + (object) CompileForFormula.loopIndex;
-            vbFunction1.AddStatement((VBStatement) new VBStatementConst(string.Format("Dim {0} As Int32", (object) str2)));
-            vbFunction1.AddStatement((VBStatement) new VBStatementConst(string.Format("Do While ({1}() AndAlso {0})", (object) str1, (object) index)));
-            vbFunction1.AddStatement((VBStatement) new VBStatementConst(string.Format("{0} = {0} + 1", (object) str2)));
-            vbFunction1.AddStatement((VBStatement) new VBStatementConst(string.Format("If ({0} < 2) Then", (object) str2)));
-            vbFunction1.AddStatement((VBStatement) new VBStatementConst(string.Format("TriggerRuntimeErrorEvent(New Jalnovik.EDS.ExcelAddIn.FunctionLibrary.FunctionErrorEventArgs(\"Enter {0} Loop!\"))", (object) str1)));
-            vbFunction1.AddStatement((VBStatement) new VBStatementConst("End If"));
-            vbFunction1.AddStatement((VBStatement) new VBStatementConst(string.Format("If ({0} > " + (object) Jalnovik.EDS.ExcelAddIn.Commons.Config.SystemOption.MaxDoWhileCount + ") Then", (object) str2)));
-            vbFunction1.AddStatement((VBStatement) new VBStatementConst(string.Format("TriggerRuntimeErrorEvent(New Jalnovik.EDS.ExcelAddIn.FunctionLibrary.FunctionErrorEventArgs(\"{0} LoopLevel > " + (object) Jalnovik.EDS.ExcelAddIn.Commons.Config.SystemOption.MaxDoWhileCount + "!\"))", (object) str1)));
-            vbFunction1.AddStatement((VBStatement) new VBStatementConst("Exit Do"));
-            vbFunction1.AddStatement((VBStatement) new VBStatementConst("End If"));
+            string str2 = "tempLevel" + CompileForFormula.loopIndex;
+            vbFunction1.AddStatement(new VBStatementConst(string.Format("Dim {0} As Int32", str2)));
+            vbFunction1.AddStatement(new VBStatementConst(string.Format("Do While ({1}() AndAlso {0})", str1, index)));
+            vbFunction1.AddStatement(new VBStatementConst(string.Format("{0} = {0} + 1", str2)));
+            vbFunction1.AddStatement(new VBStatementConst(string.Format("If ({0} < 2) Then", str2)));
+            vbFunction1.AddStatement(new VBStatementConst(string.Format("TriggerRuntimeErrorEvent(New Jalnovik.EDS.ExcelAddIn.FunctionLibrary.FunctionErrorEventArgs(\"Enter {0} Loop!\"))", str1)));
+            vbFunction1.AddStatement(new VBStatementConst("End If"));
+            vbFunction1.AddStatement(new VBStatementConst(string.Format("If ({0} > " + Jalnovik.EDS.ExcelAddIn.Commons.Config.SystemOption.MaxDoWhileCount + ") Then", str2)));
+            vbFunction1.AddStatement(new VBStatementConst(string.Format("TriggerRuntimeErrorEvent(New Jalnovik.EDS.ExcelAddIn.FunctionLibrary.FunctionErrorEventArgs(\"{0} LoopLevel > " + Jalnovik.EDS.ExcelAddIn.Commons.Config.SystemOption.MaxDoWhileCount + "!\"))", str1)));
+            vbFunction1.AddStatement(new VBStatementConst("Exit Do"));
+            vbFunction1.AddStatement(new VBStatementConst("End If"));
           }
           else if (this.InputParamType == 2 && !varInAllVars.AllowReCalculate)
           {
             VBIf vbIf = new VBIf();
             vbIf.LogicExpression = new VBLogicTextFactor(this.AddFuncStatement(vbIf, varInAllVars, vbFunction2.GenCallString(new List<string>())));
-            vbFunction1.AddStatement((VBStatement) vbIf);
+            vbFunction1.AddStatement(vbIf);
           }
           else
             this.AddFuncStatement(vbFunction1.Body, varInAllVars, vbFunction2.GenCallString(new List<string>()));
@@ -463,7 +454,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
         this.FunctionList.Add(vbFunction1);
         this.CreateFormulaFunc = vbFunction1;
         if (conditions.Count > 0)
-          this.FunctionList.AddRange((IEnumerable<VBFunction>) conditions);
+          this.FunctionList.AddRange(conditions);
         foreach (FormulaEntity formulaEntity in this.propFoumlas)
         {
           if (formulaEntity.IsPropFormula)
@@ -471,14 +462,14 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
             string codeUnit = "GetParameterValueStr(" + formulaEntity.FormulaDetailLinkupValue + ")";
             VBIf vbIf = new VBIf()
             {
-              LogicExpression = new VBLogicTextFactor(string.Format("Not(Me.__{0}isset)", (object) formulaEntity.FormulaDetailLinkupValue))
+              LogicExpression = new VBLogicTextFactor(string.Format("Not(Me.__{0}isset)", formulaEntity.FormulaDetailLinkupValue))
             };
-            vbIf.Statements.Add((VBStatement) new VBStatementConst(new VBBom().SetStandard("false", "USE_UNSTANDARD_PARAMTER", "\"" + formulaEntity.FormulaDetailLinkupValue + "\"")));
-            vbFunction1.Body.AddStatement((VBStatement) vbIf);
-            vbFunction1.Body.Statements.Add((VBStatement) new VBStatementConst(formulaEntity.PropertyName + "=" + codeUnit));
+            vbIf.Statements.Add(new VBStatementConst(new VBBom().SetStandard("false", "USE_UNSTANDARD_PARAMTER", "\"" + formulaEntity.FormulaDetailLinkupValue + "\"")));
+            vbFunction1.Body.AddStatement(vbIf);
+            vbFunction1.Body.Statements.Add(new VBStatementConst(formulaEntity.PropertyName + "=" + codeUnit));
           }
           else
-            vbFunction1.Body.AddStatement((VBStatement) new VBStatementConst(formulaEntity.PropertyName + "=" + formulaEntity.FormulaDetailLinkupValue));
+            vbFunction1.Body.AddStatement(new VBStatementConst(formulaEntity.PropertyName + "=" + formulaEntity.FormulaDetailLinkupValue));
         }
       }
       return base.Compile(vbClassEntity);
@@ -492,8 +483,8 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
         codes = VBCodeGenMisc.Assigment(vbVari.AssignFlagProperty.VariableObj.Name, codeUnit);
       else
         codes = codeUnit;
-      compoundState.AddStatement((VBStatement) new VBStatementConst(codes));
-      return string.Format("IsNotInputParameter({0})", (object) VBCodeGenMisc.StringLiteral(vbVari.Name));
+      compoundState.AddStatement(new VBStatementConst(codes));
+      return string.Format("IsNotInputParameter({0})", VBCodeGenMisc.StringLiteral(vbVari.Name));
     }
 
     private string AddFuncStatement2(VBCompoundStatement compoundState, VBVariable vbVari, string codeUnit)
@@ -504,7 +495,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
         codes = VBCodeGenMisc.Assigment(vbVari.AssignFlagProperty.VariableObj.Name, codeUnit);
       else
         codes = codeUnit;
-      compoundState.AddStatement((VBStatement) new VBStatementConst(codes));
+      compoundState.AddStatement(new VBStatementConst(codes));
       if (vbVari.Type.IsArray)
         return VBFunctionLibrary.IsAllNothing(vbVari.Name);
       return inputParamDic[VBCodeGenMisc.StringLiteral(vbVari.Name)] + "=\"NA\" OR " + VBCodeGenMisc.Assigment(inputParamDic[VBCodeGenMisc.StringLiteral(vbVari.Name)], "\"\"");
@@ -514,9 +505,9 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
     {
       if (this.AllVariables == null)
         throw new Exception(LanguageHelper.GetString("CheckInputAndInternalRangeAndSystemParametersIsEmpty"));
-      List<VBVariable> list = Enumerable.ToList<VBVariable>(Enumerable.Where<VBVariable>(this.AllVariables, p => string.Compare(p.Name.Trim(), propName.Trim(), true) == 0));
+      List<VBVariable> list = this.AllVariables.Where(p => string.Compare(p.Name.Trim(), propName.Trim(), true) == 0).ToList();
       if (list.Count < 1)
-        throw new Exception(string.Format(LanguageHelper.GetString("UseNotStatementVariable"), (object) propName));
+        throw new Exception(string.Format(LanguageHelper.GetString("UseNotStatementVariable"), propName));
       return list[0];
     }
   }
