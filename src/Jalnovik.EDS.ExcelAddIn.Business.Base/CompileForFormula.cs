@@ -79,26 +79,26 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
       {
         if (!IsRemark(entity))
         {
-          List<FormulaEntity> formulaEntityList1 = DealFormularEntity(entity);
-          foreach (FormulaEntity entity1 in formulaEntityList1)
+          List<FormulaEntity> dealtEntities = DealFormularEntity(entity);
+          foreach (FormulaEntity dealtEntity in dealtEntities)
           {
-            if (!string.IsNullOrEmpty(entity1.FormulaDetailLinkupValue))
+            if (!string.IsNullOrEmpty(dealtEntity.FormulaDetailLinkupValue))
             {
-              XElement xElement = IsEquation(entity1.FormulaDetailLinkupValue);
+              XElement xElement = IsEquation(dealtEntity.FormulaDetailLinkupValue);
               if (xElement != null)
               {
                 // MathMLToCSharp
                 MathMLToCSharp.Entities.Math math = MathMLToCSharp.Parser.Parse(xElement);
                 StringBuilder builder = new StringBuilder();
                 ((MathMLToCSharp.Entities.IBuildable)math).Visit(builder,new BuildContext());
-                entity1.FormulaDetailLinkupValue = builder.ToString();
+                dealtEntity.FormulaDetailLinkupValue = builder.ToString();
               }
-              else if (entity1.PropertyName != null && entity1.PropertyName.StartsWith("#") && (entity1.FormulaDetailLinkupValue != null && entity1.FormulaDetailLinkupValue.ToLower().StartsWith("getvaluesfromgl(")))
-                entity1.FormulaDetailLinkupValue = FillGetValuesFromGLMethod(entity1.FormulaDetailLinkupValue, entity1.PropertyName);
+              else if (dealtEntity.PropertyName != null && dealtEntity.PropertyName.StartsWith("#") && (dealtEntity.FormulaDetailLinkupValue != null && dealtEntity.FormulaDetailLinkupValue.ToLower().StartsWith("getvaluesfromgl(")))
+                dealtEntity.FormulaDetailLinkupValue = FillGetValuesFromGLMethod(dealtEntity.FormulaDetailLinkupValue, dealtEntity.PropertyName);
             }
-            else if (entity1.Condition != null)
+            else if (dealtEntity.Condition != null)
             {
-              foreach (ConditionResult conditionResult in entity1.Condition)
+              foreach (ConditionResult conditionResult in dealtEntity.Condition)
               {
                 if (conditionResult.Results != null)
                 {
@@ -113,14 +113,14 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                       ((MathMLToCSharp.Entities.IBuildable)math).Visit(builder, new BuildContext());
                       result.Value = builder.ToString();
                     }
-                    else if (entity1.PropertyName != null && entity1.PropertyName.StartsWith("#") && (result.Value != null && result.Value.ToLower().StartsWith("getvaluesfromgl(")))
-                      result.Value = FillGetValuesFromGLMethod(result.Value, entity1.PropertyName);
+                    else if (dealtEntity.PropertyName != null && dealtEntity.PropertyName.StartsWith("#") && (result.Value != null && result.Value.ToLower().StartsWith("getvaluesfromgl(")))
+                      result.Value = FillGetValuesFromGLMethod(result.Value, dealtEntity.PropertyName);
                   }
                 }
               }
             }
           }
-          collection.AddRange(formulaEntityList1);
+          collection.AddRange(dealtEntities);
         }
       }
       return collection;
@@ -173,30 +173,30 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
 
     private bool IsRemark(FormulaEntity entity)
     {
-      bool flag = false;
+      bool isRemark = false;
       if (entity != null && (entity.PropertyName != null && entity.PropertyName.StartsWith("//") || string.IsNullOrEmpty(entity.PropertyName)))
         return true;
-      EpdRangeInfoDto entity1;
+      EpdRangeInfoDto rangeConfig;
       if (entity.IsPropFormula)
-          entity1 = this.PropConfig;
+          rangeConfig = this.PropConfig;
         else
-          entity1 = this.MainConfig;
-      EpdColumnConfigDto ColumnConfig = entity1.ColumnInfoList.FirstOrDefault(p => p.IsIDColumn == 1);
-      if (ColumnConfig == null)
-          return flag;
-      string Name = ColumnConfig.Name;
+          rangeConfig = this.MainConfig;
+      EpdColumnConfigDto idColumn = rangeConfig.ColumnInfoList.FirstOrDefault(p => p.IsIDColumn == 1);
+      if (idColumn == null)
+          return isRemark;
+      string idColumnName = idColumn.Name;
       string remark = string.Empty;
-      if (ColumnConfig.IsCorrespondMember == 1)
+      if (idColumn.IsCorrespondMember == 1)
       {
-        PropertyInfo property = typeof (FormulaEntity).GetProperty(Name);
+        PropertyInfo property = typeof (FormulaEntity).GetProperty(idColumnName);
         if (property != null)
           remark = (string) property.GetValue(entity, null);
       }
       else
-        entity.Data.TryGetValue(Name, out remark);
+        entity.Data.TryGetValue(idColumnName, out remark);
       if (SystemKey.IsRemark(remark))
-        flag = true;
-      return flag;
+        isRemark = true;
+      return isRemark;
     }
 
     private List<FormulaEntity> DealFormularEntity(FormulaEntity entity)
@@ -213,14 +213,14 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
     private List<FormulaEntity> AssignmentForFormuladetail(FormulaEntity entity)
     {
       List<FormulaEntity> list = new List<FormulaEntity>();
-      EpdRangeInfoDto entity1;
+      EpdRangeInfoDto rangeConfig;
       if (entity.IsPropFormula)
-          entity1 = this.PropConfig;
+          rangeConfig = this.PropConfig;
         else
-          entity1 = this.MainConfig;
+          rangeConfig = this.MainConfig;
       if (string.IsNullOrEmpty(entity.FormulaDetailLinkupValue))
       {
-        foreach (string key in this.GetResultColumns(entity1.RangeCondition.ResultColumnNameList))
+        foreach (string key in this.GetResultColumns(rangeConfig.RangeCondition.ResultColumnNameList))
         {
           string str = string.Empty;
           if (entity.Data.TryGetValue(key, out str) && !string.IsNullOrEmpty(str))
@@ -237,13 +237,13 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
     public List<FormulaEntity> SplitMulitParaEntitys(FormulaEntity srcEntity, string[] paras)
     {
       List<FormulaEntity> list = new List<FormulaEntity>();
-      EpdRangeInfoDto entity;
+      EpdRangeInfoDto rangeConfig;
       if (srcEntity.IsPropFormula)
-          entity = this.PropConfig;
+          rangeConfig = this.PropConfig;
         else
-          entity = this.MainConfig;
-      string[] strArray = this.GetResultColumns(entity.RangeCondition.ResultColumnNameList);
-      for (int index = 0; index < paras.Length && index < strArray.Length; ++index)
+          rangeConfig = this.MainConfig;
+      string[] resultColumns = this.GetResultColumns(rangeConfig.RangeCondition.ResultColumnNameList);
+      for (int index = 0; index < paras.Length && index < resultColumns.Length; ++index)
       {
         FormulaEntity newEntity = new FormulaEntity();
         newEntity.PropertyName = paras[index];
@@ -251,20 +251,20 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
         {
           newEntity.Condition = new List<ConditionResult>();
           int index2 = index;
-          foreach (ConditionResult conditionResult1 in srcEntity.Condition)
+          foreach (ConditionResult srcConditionResult in srcEntity.Condition)
           {
-            ConditionResult conditionResult2 = new ConditionResult();
-            conditionResult2.Conditions = conditionResult1.Conditions;
-            string strID = conditionResult1.Results.SingleOrDefault(p => p.Key != null && p.Key.Trim().ToUpper() == strArray[index2].Trim().ToUpper()).Value;
-            CustomKeyValuePair customKeyValuePair = new CustomKeyValuePair(CompileForFormula.FormulaValueConstStr, strID);
-            conditionResult2.Results.Add(customKeyValuePair);
-            newEntity.Condition.Add(conditionResult2);
+            ConditionResult newConditionResult = new ConditionResult();
+            newConditionResult.Conditions = srcConditionResult.Conditions;
+            string formulaValue = srcConditionResult.Results.SingleOrDefault(p => p.Key != null && p.Key.Trim().ToUpper() == resultColumns[index2].Trim().ToUpper()).Value;
+            CustomKeyValuePair customKeyValuePair = new CustomKeyValuePair(CompileForFormula.FormulaValueConstStr, formulaValue);
+            newConditionResult.Results.Add(customKeyValuePair);
+            newEntity.Condition.Add(newConditionResult);
           }
         }
         else
         {
           string str;
-          if (srcEntity.Data.TryGetValue(strArray[index], out str))
+          if (srcEntity.Data.TryGetValue(resultColumns[index], out str))
             newEntity.FormulaDetailLinkupValue = str;
         }
         list.Add(newEntity);
@@ -311,12 +311,12 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
         return true;
       if (this.FunctionList == null)
         this.FunctionList = new List<VBFunction>();
-      List<VBFunction> conditions = new List<VBFunction>();
+      List<VBFunction> assignFunctions = new List<VBFunction>();
       ComplieConditionResultList conditionResultList = new ComplieConditionResultList();
       conditionResultList.ClassObject = vbClassEntity;
-      VBFunction vbFunction1 = new VBFunction("Formula");
-      vbFunction1.IsPublic = true;
-      vbFunction1.IsSub = true;
+      VBFunction formulaFunction = new VBFunction("Formula");
+      formulaFunction.IsPublic = true;
+      formulaFunction.IsSub = true;
       FormulaCompileResult formulaCompileResult = new FormulaCompileResult();
       FormulaTableSpecialCompile tableSpecialCompile = new FormulaTableSpecialCompile(formulaCompileResult);
       tableSpecialCompile.CheckReferenceParamList = this.CheckReferenceParamList;
@@ -330,14 +330,14 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
         ++CompileForFormula.loopIndex;
         if (string.IsNullOrWhiteSpace(formula.PropertyName))
           throw new Exception(LanguageHelper.GetString("CompileForPublic_FormulaRangeVariableNameColumnCanNotBeEmpty"));
-        string str1 = "";
+        string doWhileName = "";
         if (formula.PropertyName.ToUpper() == "#DO WHILE")
         {
-          str1 = "DoWhile_" + CompileForFormula.loopIndex;
-          formula.PropertyName = str1;
+          doWhileName = "DoWhile_" + CompileForFormula.loopIndex;
+          formula.PropertyName = doWhileName;
           InternalParameterEntity entity = new InternalParameterEntity()
           {
-            PropertyName = str1,
+            PropertyName = doWhileName,
             ID = formula.RowIndex,
             AllowReCalculate = false,
             Flag = "",
@@ -350,26 +350,26 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
         }
         else if (formula.PropertyName.ToUpper() == "#LOOP")
         {
-          vbFunction1.AddStatement(new VBStatementConst("Loop"));
-          vbFunction1.AddStatement(new VBStatementConst(string.Format("TriggerRuntimeErrorEvent(New Jalnovik.EDS.ExcelAddIn.FunctionLibrary.FunctionErrorEventArgs(\"End Loop!\"))")));
+          formulaFunction.AddStatement(new VBStatementConst("Loop"));
+          formulaFunction.AddStatement(new VBStatementConst(string.Format("TriggerRuntimeErrorEvent(New Jalnovik.EDS.ExcelAddIn.FunctionLibrary.FunctionErrorEventArgs(\"End Loop!\"))")));
           genFormulaFuncBodyFlag = true;
           continue;
         }
         else if (formula.PropertyName != null && formula.PropertyName.StartsWith("#") && formula.FormulaDetailLinkupValue != null && formula.FormulaDetailLinkupValue.ToLower().StartsWith("getvaluesfromgl("))
         {
-          vbFunction1.AddStatement(new VBStatementConst(formula.FormulaDetailLinkupValue));
+          formulaFunction.AddStatement(new VBStatementConst(formula.FormulaDetailLinkupValue));
           genFormulaFuncBodyFlag = true;
           continue;
         }
-        string index = "Assign" + formula.PropertyName + "_" + CompileForFormula.loopIndex;
+        string assignFunctionName = "Assign" + formula.PropertyName + "_" + CompileForFormula.loopIndex;
         if (formula.PropertyName.StartsWith("#"))
-          index = "Assign" + formula.PropertyName.TrimStart(new char[1]
+          assignFunctionName = "Assign" + formula.PropertyName.TrimStart(new char[1]
           {
             '#'
           }).Replace(',', '_') + "_" + CompileForFormula.loopIndex;
-        VBFunction vbFunction2 = new VBFunction(index);
-        vbFunction2.ReturnType = new BooleanType();
-        List<VBVariable> source = new List<VBVariable>();
+        VBFunction assignFunction = new VBFunction(assignFunctionName);
+        assignFunction.ReturnType = new BooleanType();
+        List<VBVariable> conditionVariables = new List<VBVariable>();
         if (formula.PropertyName.StartsWith("#"))
           formulaCompileResult.PropertyName = formula.PropertyName;
         else
@@ -382,79 +382,79 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
         {
           if (formula.Condition == null || formula.Condition.Count == 0)
             throw new Exception(string.Format(LanguageHelper.GetString("CompileForPublic_FormulaRangeVariableNotAssignmentValue"), formula.PropertyName));
-          vbFunction2 = null;
-          foreach (CustomKeyValuePair conditions1 in formula.Condition[0].Conditions.Where(o => o.Key != null))
+          assignFunction = null;
+          foreach (CustomKeyValuePair condition in formula.Condition[0].Conditions.Where(o => o.Key != null))
           {
-            if (!(conditions1.Key.ToLower() == "#expression"))
+            if (!(condition.Key.ToLower() == "#expression"))
             {
-              VBVariable var = this.FindVariableInAllVars(conditions1.Key);
-              source.Add(var);
+              VBVariable var = this.FindVariableInAllVars(condition.Key);
+              conditionVariables.Add(var);
             }
           }
           conditionResultList.DataList = formula.Condition;
-          conditionResultList.VariableList = source;
-          conditionResultList.FunctionNamePrefix = index;
+          conditionResultList.VariableList = conditionVariables;
+          conditionResultList.FunctionNamePrefix = assignFunctionName;
           conditionResultList.ResultDealer = formulaCompileResult;
           formulaCompileResult.IsLoopValue = true;
           formulaCompileResult.IsSigleValue = false;
-          bool flag = false;
+          bool noArrayCondition = false;
           if (conditionResultList.DataList.Count > 0 && conditionResultList.DataList[0].Conditions.Count > 0)
-            flag = conditionResultList.DataList[0].Conditions.ToList().TrueForAll(o => o.Key == null || o.Key.ToLower() != "#expression" && !conditionResultList.FindVariable(o.Key).Type.IsArray);
-          conditionResultList.IsFormula3D = formulaCompileResult.VariableResult is VBArrayVariable && !flag;
+            noArrayCondition = conditionResultList.DataList[0].Conditions.ToList().TrueForAll(o => o.Key == null || o.Key.ToLower() != "#expression" && !conditionResultList.FindVariable(o.Key).Type.IsArray);
+          conditionResultList.IsFormula3D = formulaCompileResult.VariableResult is VBArrayVariable && !noArrayCondition;
           conditionResultList.Compile();
         }
         else if (SystemKey.Is_(formula.FormulaDetailLinkupValue))
-          vbFunction2.Body.AddStatement(new VBReturnStatement("False"));
+          assignFunction.Body.AddStatement(new VBReturnStatement("False"));
         else
         {
           formulaCompileResult.IsSigleValue = true;
-          formulaCompileResult.GenAssignCode(vbFunction2.Body, formula.FormulaDetailLinkupValue, true);
+          formulaCompileResult.GenAssignCode(assignFunction.Body, formula.FormulaDetailLinkupValue, true);
         }
-        if (vbFunction2 != null)
-          conditions.Add(vbFunction2);
-        if (vbFunction2 == null)
-          vbFunction2 = conditionResultList.ResultDealer.CreatedFunction;
+        if (assignFunction != null)
+          assignFunctions.Add(assignFunction);
+        if (assignFunction == null)
+          assignFunction = conditionResultList.ResultDealer.CreatedFunction;
         VBStatementAnnotation statementAnnotation = new VBStatementAnnotation(new GenAnnotationInfoForEntity("Formula", formula).GenAnnotation());
-        vbFunction2.Annotation = statementAnnotation;
+        assignFunction.Annotation = statementAnnotation;
         if (formula.PropertyName.StartsWith("#"))
         {
-          vbFunction1.Body.AddStatement(new VBStatementConst(vbFunction2.GenCallString(new List<string>())));
+          formulaFunction.Body.AddStatement(new VBStatementConst(assignFunction.GenCallString(new List<string>())));
           genFormulaFuncBodyFlag = true;
         }
         else
         {
           VBVariable varInAllVars = this.FindVariableInAllVars(formula.PropertyName);
-          if (!string.IsNullOrEmpty(str1))
+          if (!string.IsNullOrEmpty(doWhileName))
           {
-            string str2 = "tempLevel" + CompileForFormula.loopIndex;
-            vbFunction1.AddStatement(new VBStatementConst(string.Format("Dim {0} As Int32", str2)));
-            vbFunction1.AddStatement(new VBStatementConst(string.Format("Do While ({1}() AndAlso {0})", str1, index)));
-            vbFunction1.AddStatement(new VBStatementConst(string.Format("{0} = {0} + 1", str2)));
-            vbFunction1.AddStatement(new VBStatementConst(string.Format("If ({0} < 2) Then", str2)));
-            vbFunction1.AddStatement(new VBStatementConst(string.Format("TriggerRuntimeErrorEvent(New Jalnovik.EDS.ExcelAddIn.FunctionLibrary.FunctionErrorEventArgs(\"Enter {0} Loop!\"))", str1)));
-            vbFunction1.AddStatement(new VBStatementConst("End If"));
-            vbFunction1.AddStatement(new VBStatementConst(string.Format("If ({0} > " + Jalnovik.EDS.ExcelAddIn.Commons.Config.SystemOption.MaxDoWhileCount + ") Then", str2)));
-            vbFunction1.AddStatement(new VBStatementConst(string.Format("TriggerRuntimeErrorEvent(New Jalnovik.EDS.ExcelAddIn.FunctionLibrary.FunctionErrorEventArgs(\"{0} LoopLevel > " + Jalnovik.EDS.ExcelAddIn.Commons.Config.SystemOption.MaxDoWhileCount + "!\"))", str1)));
-            vbFunction1.AddStatement(new VBStatementConst("Exit Do"));
-            vbFunction1.AddStatement(new VBStatementConst("End If"));
+            string loopLevelName = "tempLevel" + CompileForFormula.loopIndex;
+            formulaFunction.AddStatement(new VBStatementConst(string.Format("Dim {0} As Int32", loopLevelName)));
+            formulaFunction.AddStatement(new VBStatementConst(string.Format("Do While ({1}() AndAlso {0})", doWhileName, assignFunctionName)));
+            formulaFunction.AddStatement(new VBStatementConst(string.Format("{0} = {0} + 1", loopLevelName)));
+            formulaFunction.AddStatement(new VBStatementConst(string.Format("If ({0} < 2) Then", loopLevelName)));
+            formulaFunction.AddStatement(new VBStatementConst(string.Format("TriggerRuntimeErrorEvent(New Jalnovik.EDS.ExcelAddIn.FunctionLibrary.FunctionErrorEventArgs(\"Enter {0} Loop!\"))", doWhileName)));
+            formulaFunction.AddStatement(new VBStatementConst("End If"));
+            formulaFunction.AddStatement(new VBStatementConst(string.Format("If ({0} > " + Jalnovik.EDS.ExcelAddIn.Commons.Config.SystemOption.MaxDoWhileCount + ") Then", loopLevelName)));
+            formulaFunction.AddStatement(new VBStatementConst(string.Format("TriggerRuntimeErrorEvent(New Jalnovik.EDS.ExcelAddIn.FunctionLibrary.FunctionErrorEventArgs(\"{0} LoopLevel > " + Jalnovik.EDS.ExcelAddIn.Commons.Config.SystemOption.MaxDoWhileCount + "!\"))", doWhileName)));
+            formulaFunction.AddStatement(new VBStatementConst("Exit Do"));
+            formulaFunction.AddStatement(new VBStatementConst("End If"));
           }
           else if (this.InputParamType == 2 && !varInAllVars.AllowReCalculate)
           {
             VBIf vbIf = new VBIf();
-            vbIf.LogicExpression = new VBLogicTextFactor(this.AddFuncStatement(vbIf, varInAllVars, vbFunction2.GenCallString(new List<string>())));
-            vbFunction1.AddStatement(vbIf);
+            vbIf.LogicExpression = new VBLogicTextFactor(this.AddFuncStatement(vbIf, varInAllVars, assignFunction.GenCallString(new List<string>())));
+            formulaFunction.AddStatement(vbIf);
           }
           else
-            this.AddFuncStatement(vbFunction1.Body, varInAllVars, vbFunction2.GenCallString(new List<string>()));
+            this.AddFuncStatement(formulaFunction.Body, varInAllVars, assignFunction.GenCallString(new List<string>()));
           genFormulaFuncBodyFlag = true;
         }
       }
       if (genFormulaFuncBodyFlag || this.propFoumlas != null && this.propFoumlas.Count > 0)
       {
-        this.FunctionList.Add(vbFunction1);
-        this.CreateFormulaFunc = vbFunction1;
-        if (conditions.Count > 0)
-          this.FunctionList.AddRange(conditions);
+        this.FunctionList.Add(formulaFunction);
+        this.CreateFormulaFunc = formulaFunction;
+        if (assignFunctions.Count > 0)
+          this.FunctionList.AddRange(assignFunctions);
         foreach (FormulaEntity formulaEntity in this.propFoumlas)
         {
           if (formulaEntity.IsPropFormula)
@@ -465,11 +465,11 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
               LogicExpression = new VBLogicTextFactor(string.Format("Not(Me.__{0}isset)", formulaEntity.FormulaDetailLinkupValue))
             };
             vbIf.Statements.Add(new VBStatementConst(new VBBom().SetStandard("false", "USE_UNSTANDARD_PARAMTER", "\"" + formulaEntity.FormulaDetailLinkupValue + "\"")));
-            vbFunction1.Body.AddStatement(vbIf);
-            vbFunction1.Body.Statements.Add(new VBStatementConst(formulaEntity.PropertyName + "=" + codeUnit));
+            formulaFunction.Body.AddStatement(vbIf);
+            formulaFunction.Body.Statements.Add(new VBStatementConst(formulaEntity.PropertyName + "=" + codeUnit));
           }
           else
-            vbFunction1.Body.AddStatement(new VBStatementConst(formulaEntity.PropertyName + "=" + formulaEntity.FormulaDetailLinkupValue));
+            formulaFunction.Body.AddStatement(new VBStatementConst(formulaEntity.PropertyName + "=" + formulaEntity.FormulaDetailLinkupValue));
         }
       }
       return base.Compile(vbClassEntity);
