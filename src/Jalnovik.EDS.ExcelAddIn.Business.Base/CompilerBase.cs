@@ -217,27 +217,27 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                     func.AddStatement(new VBStatementConst(string.Format("{1}.CADType = \"{0}\"", key.CadType, variable.Name)));
                     if (relevance != null)
                     {
-                        string str1 = ValueDecorator.Instance().DecorateConditionValue(relevance, new StringDataType());
-                        func.AddStatement(new VBStatementConst(string.Format("{1}.RelevanceModelEx = {0}", str1, variable.Name)));
+                        string relevanceValue = ValueDecorator.Instance().DecorateConditionValue(relevance, new StringDataType());
+                        func.AddStatement(new VBStatementConst(string.Format("{1}.RelevanceModelEx = {0}", relevanceValue, variable.Name)));
                     }
                     func.AddStatement(new VBStatementConst(string.Format("{1}.ExpandedDrawing = {0}", expandeddrawing != null && (expandeddrawing.ToUpper().Equals("YES") || expandeddrawing.Equals("是")), variable.Name)));
                     if(key.ReferenceConfiguration != null)
                     {
-                        string str1 = ValueDecorator.Instance().DecorateConditionValue(key.ReferenceConfiguration, new StringDataType());
-                        func.AddStatement(new VBStatementConst(string.Format("{1}.ReferenceConfiguration = {0}", str1, variable.Name)));
+                        string referenceConfigurationValue = ValueDecorator.Instance().DecorateConditionValue(key.ReferenceConfiguration, new StringDataType());
+                        func.AddStatement(new VBStatementConst(string.Format("{1}.ReferenceConfiguration = {0}", referenceConfigurationValue, variable.Name)));
                     }
                     if (engineeringdrawing != null)
                     {
-                        string str1 = ValueDecorator.Instance().DecorateConditionValue(engineeringdrawing, new StringDataType());
-                        func.AddStatement(new VBStatementConst(string.Format("{1}.EngineeringDrawingEx = {0}", str1, variable.Name)));
+                        string engineeringDrawingValue = ValueDecorator.Instance().DecorateConditionValue(engineeringdrawing, new StringDataType());
+                        func.AddStatement(new VBStatementConst(string.Format("{1}.EngineeringDrawingEx = {0}", engineeringDrawingValue, variable.Name)));
                     }
-                    string str = ValueDecorator.Instance().DecorateConditionValue(key.ModelName, new StringDataType());
-                    func.AddStatement(new VBStatementConst(string.Format("{1}.ModelName = {0}", str, variable.Name)));
+                    string modelNameValue = ValueDecorator.Instance().DecorateConditionValue(key.ModelName, new StringDataType());
+                    func.AddStatement(new VBStatementConst(string.Format("{1}.ModelName = {0}", modelNameValue, variable.Name)));
 
-                    foreach (KeyValuePair<string, CADCommandInfo> item1 in cadcommandlist)
+                    foreach (KeyValuePair<string, CADCommandInfo> commandItem in cadcommandlist)
                     {
-                        string conditionName = item1.Key;//选项卡名称  
-                        CADCommandInfo cadCommandInfo = item1.Value;
+                        string conditionName = commandItem.Key;//选项卡名称  
+                        CADCommandInfo cadCommandInfo = commandItem.Value;
                         if (cadCommandInfo.CadType == key.CadType)
                         {
                             foreach (CustomKeyValuePair customKeyValue in cadCommandInfo.CommandCondition)
@@ -284,17 +284,17 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                 func.AddStatement(new VBStatementConst(string.Format("ExpandedDrawing = {0}", expandeddrawing != null && (expandeddrawing.ToUpper().Equals("YES") || expandeddrawing.Equals("是")))));
                 if (cadTitleInfo.ReferenceConfiguration != null)
                 {
-                    string str1 = ValueDecorator.Instance().DecorateConditionValue(cadTitleInfo.ReferenceConfiguration, new StringDataType());
-                    func.AddStatement(new VBStatementConst(string.Format("ReferenceConfiguration = {0}", str1)));
+                    string referenceConfigurationValue = ValueDecorator.Instance().DecorateConditionValue(cadTitleInfo.ReferenceConfiguration, new StringDataType());
+                    func.AddStatement(new VBStatementConst(string.Format("ReferenceConfiguration = {0}", referenceConfigurationValue)));
                 }
                 if (engineeringdrawing != null)
                 {
-                    string str1 = ValueDecorator.Instance().DecorateConditionValue(engineeringdrawing, new StringDataType());
-                    func.AddStatement(new VBStatementConst(string.Format("EngineeringDrawingEx = {0}", str1)));
+                    string engineeringDrawingValue = ValueDecorator.Instance().DecorateConditionValue(engineeringdrawing, new StringDataType());
+                    func.AddStatement(new VBStatementConst(string.Format("EngineeringDrawingEx = {0}", engineeringDrawingValue)));
                 }
 
-                string str = ValueDecorator.Instance().DecorateConditionValue(cadTitleInfo.ModelName, new StringDataType());
-                func.AddStatement(new VBStatementConst(string.Format("ModelName = {0}", str)));
+                string modelNameValue = ValueDecorator.Instance().DecorateConditionValue(cadTitleInfo.ModelName, new StringDataType());
+                func.AddStatement(new VBStatementConst(string.Format("ModelName = {0}", modelNameValue)));
             }
 
             this.ClassObject.AddFucntion(func);
@@ -726,10 +726,10 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
             VBLocalVariablaDeclare localDefine = new VBLocalVariablaDeclare();
             localDefine.Data = funcVar;
             localDefine.InitialValue = ((ClassType)funcVar.Type).NewInstance();
-            VBLocalVariablaDeclare localDefine1 = new VBLocalVariablaDeclare();
-            localDefine1.Data = new VBVariable("item", new ClassType("DbPropertyInfo"));
+            VBLocalVariablaDeclare itemDefine = new VBLocalVariablaDeclare();
+            itemDefine.Data = new VBVariable("item", new ClassType("DbPropertyInfo"));
             func.AddStatement(localDefine);
-            func.AddStatement(localDefine1);
+            func.AddStatement(itemDefine);
 
             foreach (DbPropertyInfoGenerator item in CompileContext.Instance().DbPropertyInfoGeneratorList)
             {
