@@ -145,7 +145,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
             }
             else if ((VariableResult) is VBArrayVariable)
             {
-                assignCode.AddStatement(new VBStatementConst(VBCodeGenMisc.AssigmentValue((((VBArrayVariable)(object)VariableResult).GetShortVisitor(isFormula3D)), rightOper, null)));
+                assignCode.AddStatement(new VBStatementConst(VBCodeGenMisc.AssigmentValue((((VBArrayVariable)VariableResult).GetShortVisitor(isFormula3D)), rightOper, null)));
             }
             else
             {
