@@ -71,13 +71,13 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
         public override void GenResultCode(VBCompoundStatement stmts, bool isFormula3D)
         {
             PropCompileInfo = AttributeFinder.CollectCompileInfo(typeof(T), ExcelRangeName);
-            List<CompileAttribute> arrs1 = Data.Results.Where(o => o.Key != null).Select(this.CompileInfoExpression).Where(o => o != null).OrderBy(o => o.MemberUsage).ToList();
-            foreach (CompileAttribute compileInfo in arrs1)
+            List<CompileAttribute> resultCompileInfos = Data.Results.Where(o => o.Key != null).Select(this.CompileInfoExpression).Where(o => o != null).OrderBy(o => o.MemberUsage).ToList();
+            foreach (CompileAttribute compileInfo in resultCompileInfos)
             {
-                CustomKeyValuePair obj = Data.Results.FirstOrDefault(o => o.Key != null && o.Key.ToUpper() == compileInfo.ColumnName.ToUpper());
-                if (obj != null)
+                CustomKeyValuePair resultItem = Data.Results.FirstOrDefault(o => o.Key != null && o.Key.ToUpper() == compileInfo.ColumnName.ToUpper());
+                if (resultItem != null)
                 {
-                    BomAssignmentHelper.GenStatementForOnePropHelper(stmts, VBBomVariable, obj.Value, compileInfo);
+                    BomAssignmentHelper.GenStatementForOnePropHelper(stmts, VBBomVariable, resultItem.Value, compileInfo);
                 }
             }
             

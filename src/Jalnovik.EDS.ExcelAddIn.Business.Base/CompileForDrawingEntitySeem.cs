@@ -140,11 +140,11 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                 if (this.IsNeedToDeal())
                 {
                     string propValue = ifelsekey.FetchValue(temp) as string;
-                    EntityBase local = temp as EntityBase;
-                    VBFunction function = new VBFunction(string.Format("{0}r{1}to{2}", this.FunPrefix, local.RowRange.X, local.RowRange.Y));
+                    EntityBase entity = temp as EntityBase;
+                    VBFunction function = new VBFunction(string.Format("{0}r{1}to{2}", this.FunPrefix, entity.RowRange.X, entity.RowRange.Y));
                     function.IsSub = true;
                     VBStatement callStatement = function.GenCallStatement();
-                    function.Annotation = new VBStatementAnnotation(new GenAnnotationInfoForEntity(this.ExcelRangeName, local).GenAnnotation(), new string[] { string.Format(" {1}Function:{0}{2}", function.Name, "{", "}") });
+                    function.Annotation = new VBStatementAnnotation(new GenAnnotationInfoForEntity(this.ExcelRangeName, entity).GenAnnotation(), new string[] { string.Format(" {1}Function:{0}{2}", function.Name, "{", "}") });
                     if (first)
                     {
                         first = false;
@@ -168,7 +168,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                     if (rangeMapFunction.ContainsKey(propValue))
                     {
                         List<ErrorInformation> info = new List<ErrorInformation>();
-                        info.Add(new ErrorInformation(new ViewRange(new ViewRange(local.RowRange.X, -1), new ViewRange(local.RowRange.Y, -1)), propValue, string.Format("{0} 重复", propValue), null));
+                        info.Add(new ErrorInformation(new ViewRange(new ViewRange(entity.RowRange.X, -1), new ViewRange(entity.RowRange.Y, -1)), propValue, string.Format("{0} 重复", propValue), null));
                         throw new InputErrorsException(Jalnovik.EDS.ExcelAddIn.AddIn.InformationType.Exception, info);
                     }
                     rangeMapFunction.Add(propValue, function);

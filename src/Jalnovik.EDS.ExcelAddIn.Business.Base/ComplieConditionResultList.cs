@@ -93,8 +93,8 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                             curArrayOneDimensionalVars.Add(p.Key);
                         }
                     }
-                    VBFunction fun1 = new VBFunction(VBFunctionLibrary.SetCurArrayLength);
-                    fun.AddStatement(fun1.GenCallStatement(curArrayOneDimensionalVars));
+                    VBFunction setCurArrayLengthFun = new VBFunction(VBFunctionLibrary.SetCurArrayLength);
+                    fun.AddStatement(setCurArrayLengthFun.GenCallStatement(curArrayOneDimensionalVars));
                 }
                 VBArrayVariable resultAry = new VBArrayVariable("result", new BooleanType() { IsArray = true }, "index");
                 fun.AddStatement(new VBLocalVariablaDeclare() { Data = resultAry });

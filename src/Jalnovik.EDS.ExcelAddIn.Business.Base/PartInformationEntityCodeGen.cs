@@ -72,12 +72,12 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
                 return;
             }
             VBBomItem item = new VBBomItem();
-            EntityBase base2 = data as EntityBase;
+            EntityBase entity = data as EntityBase;
             CompileForBomTable<T> table = new CompileForBomTable<T>(ExcelRangeName)
             {
                 BomVariable = item,
                 VariableList = VariableList,
-                FunctionName = string.Format("Select{0}r{1}to{2}", this.ExcelRangeName, base2.RowRange.X, base2.RowRange.Y),
+                FunctionName = string.Format("Select{0}r{1}to{2}", this.ExcelRangeName, entity.RowRange.X, entity.RowRange.Y),
             };
             XResultCompileResult<T> result = new XResultCompileResult<T>(ExcelRangeName);
             result.VBBomVariable = item;
